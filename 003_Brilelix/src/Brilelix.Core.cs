@@ -1,0 +1,1522 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Threading;
+using LandeTor.Audio;
+using LandeTor.Mathematics;
+using LandeTor.Multimedia;
+using Native;
+
+internal partial class Module1
+{
+    [FixedAddressValueType]
+    internal static int AppExitInProgress;
+
+    [FixedAddressValueType]
+    internal static b.Progress DomainProgress;
+
+    [FixedAddressValueType]
+    internal static b.Progress ModuleProgress;
+
+    [FixedAddressValueType]
+    internal static int ExitRegistrationCount;
+
+    [FixedAddressValueType]
+    internal static bool NativeStartupPending;
+
+    [FixedAddressValueType]
+    internal static b.Progress ThreadProgress;
+
+    [FixedAddressValueType]
+    internal static b.Progress ProcessProgress;
+
+    [FixedAddressValueType]
+    internal unsafe static delegate*<void>* __onexitend_app_domain;
+
+    [FixedAddressValueType]
+    internal unsafe static void* ManagedStateHandle;
+
+    [FixedAddressValueType]
+    internal static int ManagedStateRefCount;
+
+    [FixedAddressValueType]
+    internal static ulong __exit_list_size_app_domain;
+
+    [FixedAddressValueType]
+    internal unsafe static delegate*<void>* __onexitbegin_app_domain;
+
+    [DllImport("KERNEL32.dll", EntryPoint = "DecodePointer")]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    [SuppressUnmanagedCodeSecurity]
+    public unsafe extern static void* DecodePointer(void* _Ptr);
+
+    [DllImport("KERNEL32.dll", EntryPoint = "EncodePointer")]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    [SuppressUnmanagedCodeSecurity]
+    public unsafe extern static void* EncodePointer(void* _Ptr);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static WaveStream.DataChunk* WaveGetDataChunk(WaveStream* wave);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static ulong ChunkRead(RiffStream.Chunk* chunk, ulong size, void* buffer);
+
+    [SuppressUnmanagedCodeSecurity]
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void NativeTextA(sbyte* text);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static int WaveGetChannelCount(WaveStream* wave);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static long WaveGetFrameCount(WaveStream* wave);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static AudioSampleType WaveGetSampleType(WaveStream* wave);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void WaveDestroy(WaveStream* wave);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static WaveStream* WaveConstruct(WaveStream* wave, LandeTor.Core.Stream* stream);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static void FileStreamDestroy(LandeTor.Core.FileStream* stream);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static LandeTor.Core.FileStream* FileStreamConstruct(LandeTor.Core.FileStream* stream, Bay32* path, LandeTor.Core.Stream.Mode mode);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static Bay32* StringConcat(Bay32* result, Bay32* left, Bay32* right);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static Bay32* StringCopy(Bay32* target, Bay32* source);
+
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal extern static int lround(double value);
+
+    [SuppressUnmanagedCodeSecurity]
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static short _Dtest(double* value);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static void _ThrowException(int code, Bay32* file, int line);
+
+    [SuppressUnmanagedCodeSecurity]
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void NativeTextB(sbyte* text);
+
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void __CxxUnregisterExceptionObject(void* exceptionObject, int rethrow);
+
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    internal extern static int __CxxQueryExceptionSize();
+
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static int __CxxDetectRethrow(void* exceptionPointers);
+
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    internal unsafe extern static int __CxxRegisterExceptionObject(void* exceptionPointers, void* storage);
+
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static int __CxxExceptionFilter(void* exceptionPointers, void* type, int flags, void* handler);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    internal unsafe extern static void _CxxThrowException(void* exceptionObject, _s__ThrowInfo* throwInfo);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void delete(void* pointer, ulong size);
+
+    [SuppressUnmanagedCodeSecurity]
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal extern static void _invalid_parameter_noinfo_noreturn();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void* @new(ulong size);
+
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal extern static void NativeNoArgumentCall();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void DeallocateSized(void* pointer, ulong size);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void delete(void* pointer);
+
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void __std_exception_destroy(__std_exception_data* data);
+
+    [SuppressUnmanagedCodeSecurity]
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void __std_exception_copy(__std_exception_data* source, __std_exception_data* target);
+
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    internal unsafe extern static void* memmove(void* target, void* source, ulong size);
+
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal extern static double ldexp(double value, int exponent);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void ExceptionDestroy(LandeTor.Core.Exception* exception);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static void ComExceptionDestroy(LandeTor.Core.ComException* exception);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static Bay32* StringFrom(Bay32* result, uint value);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void OutOfRangeExceptionDestroy(LandeTor.Core.OutOfRangeException* exception);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static LandeTor.Core.OutOfRangeException* OutOfRangeExceptionConstruct(LandeTor.Core.OutOfRangeException* exception, Bay32* first, Bay32* second, Bay32* third, Bay32* file, int line);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void _ThrowIfFalse([MarshalAs(UnmanagedType.U1)] bool condition, Bay32* message, Bay32* file, int line);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static Bay32* StringFrom(Bay32* result, int value);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void FileStreamWrite(LandeTor.Core.FileStream* stream, ulong size, void* buffer);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void FileStreamClose(LandeTor.Core.FileStream* stream);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static ulong FileStreamRead(LandeTor.Core.FileStream* stream, ulong size, void* buffer);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static void FileStreamOpen(LandeTor.Core.FileStream* stream, Bay32* path, LandeTor.Core.Stream.Mode mode);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static LandeTor.Core.FileStream* FileStreamConstruct(LandeTor.Core.FileStream* stream);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void _ThrowIfFailed(int result, Bay32* file, int line);
+
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static int PathFileExistsW(char* path);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static Chamber32* NarrowString(Chamber32* result, Bay32* source);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static Bay32* StringFrom(Bay32* result, Chamber32* source);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void _ThrowIfTrue([MarshalAs(UnmanagedType.U1)] bool condition, int code, Bay32* file, int line);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static void _ThrowIfFalse([MarshalAs(UnmanagedType.U1)] bool condition, int code, Bay32* file, int line);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static Bay32* ExceptionMessage(LandeTor.Core.Exception* exception);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static int ComExceptionResult(LandeTor.Core.ComException* exception);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static LandeTor.Core.ComInitializer* ComInitializerConstruct(LandeTor.Core.ComInitializer* initializer, [MarshalAs(UnmanagedType.U1)] bool flag);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static WaveStream.FormatChunk* WaveGetFormatChunk(WaveStream* wave);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static int FormatChunkValue(WaveStream.FormatChunk* chunk);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static long ChunkSize(RiffStream.Chunk* chunk);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static void FactChunkSetValue(WaveStream.FactChunk* chunk, uint value);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static WaveStream.FactChunk* WaveGetFactChunk(WaveStream* wave);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void ChunkWrite(RiffStream.Chunk* chunk, ulong size, void* buffer);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static void AutoLockDestroy(LandeTor.Core.CriticalSection.AutoLock* autoLock);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static LandeTor.Core.CriticalSection.AutoLock* AutoLockConstruct(LandeTor.Core.CriticalSection.AutoLock* autoLock, LandeTor.Core.CriticalSection* section);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static int DeviceValue(AudioOutput.Device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void DeviceStart(AudioOutput.Device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void DeviceStop(AudioOutput.Device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void DeviceSetState(AudioOutput.Device* device, [MarshalAs(UnmanagedType.U1)] bool state);
+
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static bool DeviceIsActive(AudioOutput.Device* device);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static Bay32* DeviceName(AudioOutput.Device* device);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static Envelope24* AudioOutputDevices(AudioOutput* output);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static void RiffDestroy(RiffStream* stream);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static void WaveSetFormat(WaveStream* wave, int value, AudioSampleType sampleType);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static Drum16* AudioOutputBuffer(AudioOutput* output);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal unsafe extern static void AudioOutputDestroy(AudioOutput* output);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static AudioOutput* AudioOutputConstruct(AudioOutput* output, Vault16* settings);
+
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal extern static double round(double value);
+
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    internal extern static float roundf(float value);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static void* _getFiberPtrId();
+
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    internal extern static void _cexit();
+
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal extern static void Sleep(uint milliseconds);
+
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [SuppressUnmanagedCodeSecurity]
+    internal extern static void abort();
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    internal extern static void __security_init_cookie();
+
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal unsafe extern static int __FrameUnwindFilter(_EXCEPTION_POINTERS* exceptionPointers);
+
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    internal extern static void terminate();
+
+    internal unsafe static void delete(void* pointer, void* place)
+    {
+    }
+
+    /// <summary>
+    /// Unsigned 8-bit samples are centered on 128 and scaled by 1/128. So 0 gives -1.0, 128 gives
+    /// 0.0, and 255 gives 0.9921875. Plus one is never reached.
+    /// </summary>
+    internal unsafe static float Sample8ToFloat(byte* source)
+    {
+        return (((*source) - 128) * 0.0078125f);
+    }
+
+    /// <summary>
+    /// Scales by 1/32768. So -32768 gives -1.0 and 32767 gives just under 1.0.
+    /// </summary>
+    internal unsafe static float Sample16ToFloat(short* source)
+    {
+        return (float)((*source) * 3.0517578125e-05);
+    }
+
+    /// <summary>
+    /// Scales the 24-bit value by 2 to the power -23, so the full signed range maps to [-1, 1).
+    /// </summary>
+    internal unsafe static float Sample24ToFloat(Monaural24BitSample* source)
+    {
+        return qr(source) * 1.1920929E-07f;
+    }
+
+    /// <summary>
+    /// Scales by about 2 to the power -31, so the full 32-bit signed range maps to about [-1, 1).
+    /// </summary>
+    internal unsafe static float Sample32ToFloat(int* source)
+    {
+        return (*source) * 4.656613E-10f;
+    }
+
+    internal unsafe static void Destroy(ExponentialIndex* self)
+    {
+    }
+
+    internal unsafe static Bay32* ChannelText(Brilelix.Core.DataModels.EmphasisFilterDataModel.Channel* channel)
+    {
+        return (Bay32*)channel;
+    }
+
+    internal unsafe static void Destroy(Brilelix.Core.DataModels.EmphasisFilterDataModel* model)
+    {
+        tg(((Carton24*)model));
+    }
+
+    internal unsafe static Carton24* FilterChannels(Brilelix.Core.DataModels.EmphasisFilterDataModel* model)
+    {
+        return (Carton24*)model;
+    }
+
+    /// <summary>
+    /// Each Begin copies the first 8 bytes, the start pointer, into the result iterator. The
+    /// container is left unchanged, and the result aliases its storage.
+    /// </summary>
+    internal unsafe static Slot8* Begin(Husk24* self, Slot8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Husk24* self)
+    {
+        te(self);
+    }
+
+    internal unsafe static void Destroy(Carton24* self)
+    {
+        tg(self);
+    }
+
+    internal unsafe static Gauge8* Begin(Pack24* self, Gauge8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Pack24* self)
+    {
+        ti(self);
+    }
+
+    internal unsafe static Flag8* Begin(Capsule24* self, Flag8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Capsule24* self)
+    {
+        tk(self);
+    }
+
+    internal unsafe static Bit8* Begin(Bundle24* self, Bit8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Bundle24* self)
+    {
+        tm(self);
+    }
+
+    internal unsafe static void Destroy(bk* self)
+    {
+    }
+
+    internal unsafe static void Destroy(bl* self)
+    {
+    }
+
+    internal unsafe static Marker8* Begin(Bundle24* self, Marker8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(bm._Bxty* self)
+    {
+    }
+
+    internal unsafe static void Destroy(bn._Bxty* self)
+    {
+    }
+
+    internal unsafe static Tag8* Begin(Casing24* self, Tag8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Casing24* self)
+    {
+        wc(self);
+    }
+
+    internal unsafe static Stamp8* Begin(Shell24* self, Stamp8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Shell24* self)
+    {
+        we(self);
+    }
+
+    internal unsafe static Mark8* Begin(Sheath24* self, Mark8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Sheath24* self)
+    {
+        wg(self);
+    }
+
+    internal unsafe static Link8* Begin(Jacket24* self, Link8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Jacket24* self)
+    {
+        wi(self);
+    }
+
+    internal unsafe static Knot8* Begin(Wrap24* self, Knot8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Wrap24* self)
+    {
+        wk(self);
+    }
+
+    internal unsafe static Pointer8* Begin(Frame24* self, Pointer8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Frame24* self)
+    {
+        wm(self);
+    }
+
+    internal unsafe static Hook8* Begin(Sleeve24* self, Hook8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Sleeve24* self)
+    {
+        wo(self);
+    }
+
+    internal unsafe static Lamp8* Begin(Pail24* self, Lamp8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Pail24* self)
+    {
+        wq(self);
+    }
+
+    internal unsafe static void Destroy(Canister24* self)
+    {
+        ws(self);
+    }
+
+    internal unsafe static void Destroy(Tin24* self)
+    {
+        wu(self);
+    }
+
+    internal unsafe static void Destroy(cp* self)
+    {
+    }
+
+    /// <summary>
+    /// Float samples are passed through unchanged. Values outside [-1, 1] are not clipped.
+    /// </summary>
+    internal unsafe static float SampleFloatToFloat(float *source)
+    {
+        return *source;
+    }
+
+    internal unsafe static Cell16* UninitializedCopy(Cell16* _First, Cell16* _Last, Cell16* _Dest, bq* _Al)
+    {
+        return yv(_First, _Last, _Dest, _Al, default(_General_ptr_iterator_tag), default(_Any_tag));
+    }
+
+    internal unsafe static Cursor8* Begin(Capsule24* self, Cursor8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static Beacon8* Begin(Spool24* self, Beacon8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static Anchor8* Begin(Bolt24* self, Anchor8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    /// <summary>
+    /// Each overload reads the structure's first field at its own width. The multisample field is
+    /// zero-extended from 16 bits, while the index and sample fields are sign-extended. The same
+    /// bits can therefore give different ints.
+    /// </summary>
+    internal unsafe static uint ReadLeadingField(Brilelix.Core.DataModels.KromeSampleImage.MetaImageHeader* header)
+    {
+        return (uint)(*((int*)header));
+    }
+
+    /// <summary>
+    /// Zero-extended: 0xFFFF reads as 65535, not -1.
+    /// </summary>
+    internal unsafe static int ReadLeadingField(Brilelix.Core.DataModels.KromeSampleImage.Multisample* multisample)
+    {
+        return *((ushort*)multisample);
+    }
+
+    /// <summary>
+    /// Sign-extended: 0xFFFF reads as -1.
+    /// </summary>
+    internal unsafe static int ReadLeadingField(Brilelix.Core.DataModels.KromeSampleImage.Index* index)
+    {
+        return *((short*)index);
+    }
+
+    internal unsafe static int ReadLeadingField(Brilelix.Core.DataModels.KromeSampleImage.Sample* sample)
+    {
+        return *((short*)sample);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsValidationCheckEnabled()
+    {
+        return mf;
+    }
+
+    /// <summary>
+    /// Returns true only when the flag actually changed. Setting the current value again returns
+    /// false and leaves the flag as it was.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool SetValidationCheckEnabled([MarshalAs(UnmanagedType.U1)] bool isValidationCheckEnabled)
+    {
+        if (mf == isValidationCheckEnabled)
+        {
+            return false;
+        }
+        mf = isValidationCheckEnabled;
+        return true;
+    }
+
+    /// <summary>
+    /// Maps a normalized value to its mu-law curve, keeping the sign. Ends and zero stay fixed: 1
+    /// gives 1, -1 gives -1, 0 gives 0. With mu 255, the value 0.1 gives log(26.5)/log(256), about
+    /// 0.59.
+    /// </summary>
+    internal static double MuLawCompress(double mu, double value)
+    {
+        if (value >= 0.0)
+        {
+            return Math.Log(mu * value + 1.0) / Math.Log(mu + 1.0);
+        }
+        // Negative input is compressed as its magnitude and then negated, so the curve is
+        // odd-symmetric.
+        var num = Math.Log(1.0 - mu * value) / Math.Log(mu + 1.0);
+        return -num;
+    }
+
+    /// <summary>
+    /// Inverse of MuLawCompress for the same mu. With mu 255, the value 0.59 gives back about 0.1.
+    /// With mu 0, both functions divide zero by zero and return NaN.
+    /// </summary>
+    internal static double MuLawExpand(double mu, double value)
+    {
+        if (value >= 0.0)
+        {
+            return (Math.Pow(mu + 1.0, value) - 1.0) / mu;
+        }
+        var num = (Math.Pow(mu + 1.0, -value) - 1.0) / mu;
+        return -num;
+    }
+
+    /// <summary>
+    /// Converts a rate to pitch units, where 1536 units make one octave and 48000 Hz is 0. For
+    /// example, 96000 Hz gives 1536, 24000 Hz gives -1536, and 44100 Hz gives about -187.5. A rate
+    /// of zero gives negative infinity.
+    /// </summary>
+    internal static double SamplingRateToPitch(double samplingRate)
+    {
+        return Math.Log(samplingRate / 48000.0) * 1536.0 / Math.Log(2.0);
+    }
+
+    /// <summary>
+    /// Inverse of SamplingRateToPitch. Pitch 0 gives 48000 Hz, and pitch 768 (half an octave) gives
+    /// about 67882 Hz.
+    /// </summary>
+    internal static double PitchToSamplingRate(double pitch)
+    {
+        return Math.Pow(2.0, pitch / 1536.0) * 48000.0;
+    }
+
+    internal unsafe static Brilelix.Core.DataModels.KromeSampleImage.MetaImageHeader* GetMetaImageHeader(Brilelix.Core.DataModels.KromeSampleImage* image)
+    {
+        return (Brilelix.Core.DataModels.KromeSampleImage.MetaImageHeader*)image;
+    }
+
+    internal unsafe static ee* Begin(Hull24* self, ee* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static Span8* Begin(Hull24* self, Span8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Hull24* self)
+    {
+        afy(self);
+    }
+
+    internal unsafe static Latch8* Begin(Spool24* self, Latch8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Spool24* self)
+    {
+        agb(self);
+    }
+
+    internal unsafe static Ticket8* Begin(Bale24* self, Ticket8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static Node8* Begin(Bale24* self, Node8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Bale24* self)
+    {
+        agf(self);
+    }
+
+    internal unsafe static Lever8* Begin(Bolt24* self, Lever8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Bolt24* self)
+    {
+        agi(self);
+    }
+
+    /// <summary>
+    /// Releases the node whose address is stored in the first 8 bytes, as one element of 40 bytes.
+    /// </summary>
+    internal unsafe static void FreeNode(er* node)
+    {
+        qq(*((long*)node), 1uL, 40uL);
+    }
+
+    internal unsafe static ep* Begin(eo* self, ep* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(ff* self)
+    {
+    }
+
+    internal unsafe static void Destroy(fg* self)
+    {
+    }
+
+    internal unsafe static void Destroy(fh* self)
+    {
+    }
+
+    /// <summary>
+    /// Stores the raw address in the first 8 bytes. The caller keeps ownership of the int it points
+    /// to.
+    /// </summary>
+    internal unsafe static Key8* SetPointer(Key8* self, int *value)
+    {
+        *((long*)self) = (long)value;
+        return self;
+    }
+
+    /// <summary>
+    /// The model pointer is used as the sample image directly. This relies on the image sitting at
+    /// offset 0 of MainDataModel, and every forwarding method below depends on that layout.
+    /// </summary>
+    internal unsafe static Brilelix.Core.DataModels.KromeSampleImage.MetaImageHeader* GetMetaImageHeader(Brilelix.Core.DataModels.MainDataModel* model)
+    {
+        return GetMetaImageHeader((Brilelix.Core.DataModels.KromeSampleImage*)model);
+    }
+
+    internal unsafe static Bolt24* GetMultisampleList(Brilelix.Core.DataModels.MainDataModel* model)
+    {
+        return adv((Brilelix.Core.DataModels.KromeSampleImage*)model);
+    }
+
+    internal unsafe static Bale24* GetIndexList(Brilelix.Core.DataModels.MainDataModel* model)
+    {
+        return adw((Brilelix.Core.DataModels.KromeSampleImage*)model);
+    }
+
+    internal unsafe static Spool24* GetSampleList(Brilelix.Core.DataModels.MainDataModel* model)
+    {
+        return adx((Brilelix.Core.DataModels.KromeSampleImage*)model);
+    }
+
+    internal unsafe static double GetValueAt(Brilelix.Core.DataModels.MainDataModel* model, int address)
+    {
+        return adz((Brilelix.Core.DataModels.KromeSampleImage*)model, address);
+    }
+
+    internal unsafe static uint GetImageSize(Brilelix.Core.DataModels.MainDataModel* model)
+    {
+        return aea((Brilelix.Core.DataModels.KromeSampleImage*)model);
+    }
+
+    internal unsafe static void ClearImage(Brilelix.Core.DataModels.MainDataModel* model)
+    {
+        aeb((Brilelix.Core.DataModels.KromeSampleImage*)model);
+    }
+
+    internal unsafe static void LoadImage(Brilelix.Core.DataModels.MainDataModel* model, Bay32* path)
+    {
+        aec((Brilelix.Core.DataModels.KromeSampleImage*)model, path);
+    }
+
+    internal unsafe static void SaveImage(Brilelix.Core.DataModels.MainDataModel* model, Bay32* path)
+    {
+        aed((Brilelix.Core.DataModels.KromeSampleImage*)model, path);
+    }
+
+    internal unsafe static void ImportImage(Brilelix.Core.DataModels.MainDataModel* model, Brilelix.Core.DataModels.KromeSampleImage* kromeSampleImage, Hold32* multisampleCheckList, Hold32* sampleCheckList)
+    {
+        aee((Brilelix.Core.DataModels.KromeSampleImage*)model, kromeSampleImage, multisampleCheckList, sampleCheckList);
+    }
+
+    internal unsafe static void AddMultisample(Brilelix.Core.DataModels.MainDataModel* model, int multisamplePosition)
+    {
+        aeg((Brilelix.Core.DataModels.KromeSampleImage*)model, multisamplePosition);
+    }
+
+    internal unsafe static void RemoveMultisample(Brilelix.Core.DataModels.MainDataModel* model, int multisampleId)
+    {
+        aeh((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId);
+    }
+
+    internal unsafe static void MoveMultisample(Brilelix.Core.DataModels.MainDataModel* model, int multisampleId, int multisamplePosition)
+    {
+        aei((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId, multisamplePosition);
+    }
+
+    internal unsafe static void DuplicateMultisample(Brilelix.Core.DataModels.MainDataModel* model, int multisampleId, int multisamplePosition)
+    {
+        aej((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId, multisamplePosition);
+    }
+
+    internal unsafe static void AddIndex(Brilelix.Core.DataModels.MainDataModel* model, int multisampleId, int indexPosition)
+    {
+        aek((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId, indexPosition);
+    }
+
+    internal unsafe static void RemoveIndex(Brilelix.Core.DataModels.MainDataModel* model, int multisampleId, int indexId)
+    {
+        ael((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId, indexId);
+    }
+
+    internal unsafe static void MoveIndex(Brilelix.Core.DataModels.MainDataModel* model, int multisampleId, int indexId, int indexPosition)
+    {
+        aem((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId, indexId, indexPosition);
+    }
+
+    internal unsafe static void UpdateMultisampleIndexes(Brilelix.Core.DataModels.MainDataModel* model, int multisampleId)
+    {
+        aen((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId);
+    }
+
+    internal unsafe static void RemoveSample(Brilelix.Core.DataModels.MainDataModel* model, int sampleId)
+    {
+        aeo((Brilelix.Core.DataModels.KromeSampleImage*)model, sampleId);
+    }
+
+    internal unsafe static void MoveSample(Brilelix.Core.DataModels.MainDataModel* model, int sampleId, int samplePosition)
+    {
+        aep((Brilelix.Core.DataModels.KromeSampleImage*)model, sampleId, samplePosition);
+    }
+
+    internal unsafe static void DuplicateSample(Brilelix.Core.DataModels.MainDataModel* model, int sampleId, int samplePosition)
+    {
+        aeq((Brilelix.Core.DataModels.KromeSampleImage*)model, sampleId, samplePosition);
+    }
+
+    internal unsafe static void RebuildImage(Brilelix.Core.DataModels.MainDataModel* model)
+    {
+        aer((Brilelix.Core.DataModels.KromeSampleImage*)model);
+    }
+
+    /// <summary>
+    /// Unknown fields are enabled exactly when the validation check is off. The two names describe
+    /// one shared flag from opposite sides.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal unsafe static bool AreUnknownFieldsEnabled(Brilelix.Core.DataModels.MainDataModel* model)
+    {
+        return (byte)(!IsValidationCheckEnabled() ? 1 : 0) != 0;
+    }
+
+    /// <summary>
+    /// Stores the inverse in the validation flag. The result reports whether that flag changed.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal unsafe static bool SetUnknownFieldsEnabled(Brilelix.Core.DataModels.MainDataModel* model, [MarshalAs(UnmanagedType.U1)] bool areUnknownFieldsEnabled)
+    {
+        var validationEnabled = (byte)(!areUnknownFieldsEnabled ? 1 : 0);
+        return SetValidationCheckEnabled(validationEnabled != 0);
+    }
+
+    internal unsafe static void Destroy(Locker64* self)
+    {
+        ami((ga*)self);
+    }
+
+    internal unsafe static void Destroy(ga* self)
+    {
+        ami(self);
+    }
+
+    internal unsafe static Rotor8* Begin(Reel24* self, Rotor8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Hold32* self)
+    {
+        aot((Barrel24*)self);
+    }
+
+    internal unsafe static void Destroy(gw* self)
+    {
+        aot((Barrel24*)self);
+    }
+
+    internal unsafe static Valve8* Begin(Barrel24* self, Valve8* result)
+    {
+        *((long*)result) = *((long*)self);
+        return result;
+    }
+
+    internal unsafe static void Destroy(Barrel24* self)
+    {
+        aot(self);
+    }
+
+    /// <summary>
+    /// Raised when cleanup after a load failure itself fails. Both exceptions are kept, and the
+    /// nested one may be null when a non-CLS exception was caught.
+    /// </summary>
+    internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
+    {
+        throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+    }
+
+    internal static void ThrowModuleLoadException(string errorMessage)
+    {
+        throw new b.ModuleLoadException(errorMessage);
+    }
+
+    internal static void ThrowModuleLoadException(string errorMessage, Exception innerException)
+    {
+        throw new b.ModuleLoadException(errorMessage, innerException);
+    }
+
+    internal static void RegisterModuleUninitializer(EventHandler handler)
+    {
+        b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+    }
+
+    /// <summary>
+    /// True only for a recorded reason above 1. Reasons 0 and 1 count as unsafe for managed code.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool __scrt_is_safe_for_managed_code()
+    {
+        int result;
+        if (__scrt_native_dllmain_reason > 1u)
+        {
+            result = 1;
+        }
+        else
+        {
+            result = 0;
+        }
+        return result != 0;
+    }
+
+    [SecuritySafeCritical]
+    internal unsafe static int DefaultDomainCallback(void* cookie)
+    {
+        // A boxed int is passed only to keep an object alive across this point. The callback
+        // always reports 0.
+        GC.KeepAlive((object)2147483647);
+        return 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    [SecuritySafeCritical]
+    internal static bool NeedsInitialization()
+    {
+        int result;
+        // Initialization is needed when one condition still lacks its completion flag, or when the
+        // other one holds while native startup has never run.
+        if ((ape() && !pp) || (apf() && !pv && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized))
+        {
+            result = 1;
+        }
+        else
+        {
+            result = 0;
+        }
+        return (byte)result != 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsInitialized()
+    {
+        return pn;
+    }
+
+    internal static void ResetExitRegistrationCount()
+    {
+        ExitRegistrationCount = 0;
+    }
+
+    internal static void ResetAppExitInProgress()
+    {
+        AppExitInProgress = 0;
+    }
+
+    internal static void ResetNativeStartupPending()
+    {
+        NativeStartupPending = false;
+    }
+
+    internal static void ResetThreadProgress()
+    {
+        ThreadProgress = (b.Progress)0;
+    }
+
+    internal static void ResetDomainProgress()
+    {
+        DomainProgress = (b.Progress)0;
+    }
+
+    internal static void ResetProcessProgress()
+    {
+        ProcessProgress = (b.Progress)0;
+    }
+
+    internal static void ResetModuleProgress()
+    {
+        ModuleProgress = (b.Progress)0;
+    }
+
+    [SecuritySafeCritical]
+    internal unsafe static void InitializeDefaultDomain(b.LanguageSupport* support)
+    {
+        // Sets the failure text for this stage before the work starts, so a throw from api reports
+        // the default-domain step.
+        SetHandleText((gz*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        api();
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal unsafe static void RegisterUnloadEvents(b.LanguageSupport* support)
+    {
+        // Same pattern for the unload registration. Once it succeeds, OnDomainUnload runs on
+        // domain unload.
+        SetHandleText((gz*)support, "The C++ module failed to load during registration for the unload events.\n");
+        RegisterModuleUninitializer(OnDomainUnload);
+    }
+
+    [SecurityCritical]
+    internal static void RunAppExitCallbacks()
+    {
+        _app_exit_callback();
+    }
+
+    /// <summary>
+    /// The order matters. Exit callbacks run first, then the native runtime is shut down only if ps
+    /// records that it was started here. The startup state is then reset so a later load
+    /// initializes it again.
+    /// </summary>
+    [SecurityCritical]
+    internal unsafe static int DomainUnloadCallback(void* cookie)
+    {
+        _exit_callback();
+        pp = false;
+        if (ps)
+        {
+            _cexit();
+            __scrt_current_native_startup_state = __scrt_native_startup_state.uninitialized;
+            ps = false;
+        }
+        pv = false;
+        return 0;
+    }
+
+    /// <summary>
+    /// Unload handler registered through RegisterModuleUninitializer. It does nothing unless exit
+    /// registrations exist.
+    /// </summary>
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [PrePrepareMethod]
+    [SecurityCritical]
+    internal static void OnDomainUnload(object sender, EventArgs args)
+    {
+        // The exchange lets only the first caller run the exit sequence. Later or concurrent
+        // unload events see 1 and return.
+        if (ExitRegistrationCount != 0 && Interlocked.Exchange(ref AppExitInProgress, 1) == 0)
+        {
+            // The decrement result is taken before the callbacks run. This way apz depends on this
+            // registration being the last, not on what the callbacks change.
+            bool flag = Interlocked.Decrement(ref pq) == 0;
+            RunAppExitCallbacks();
+            if (flag)
+            {
+                apz();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Undoes the exit registration made by InitializeLanguageSupport and runs the app-exit
+    /// callbacks. Only the registration that brings the count to zero also runs apz.
+    /// </summary>
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal unsafe static void CleanupAfterFailure(b.LanguageSupport* support, Exception innerException)
+    {
+        try
+        {
+            bool isLast = (byte)((Interlocked.Decrement(ref pq) == 0) ? 1 : 0) != 0;
+            RunAppExitCallbacks();
+            if (isLast)
+            {
+                apz();
+            }
+        }
+        catch (Exception nestedException)
+        {
+            ThrowNestedModuleLoadException(innerException, nestedException);
+        }
+        catch
+        {
+            ThrowNestedModuleLoadException(innerException, (Exception)null);
+        }
+    }
+
+    /// <summary>
+    /// Allocates the text handle that the load stages write into. LanguageSupportDestroy must free
+    /// it.
+    /// </summary>
+    [SecurityCritical]
+    internal unsafe static b.LanguageSupport* LanguageSupportConstruct(b.LanguageSupport* support)
+    {
+        AllocateHandle((gz*)support);
+        return support;
+    }
+
+    [SecurityCritical]
+    internal unsafe static void LanguageSupportDestroy(b.LanguageSupport* support)
+    {
+        FreeHandle((gz*)support);
+    }
+
+    /// <summary>
+    /// Runs the module's load sequence. Any failure is rethrown as a module load exception carrying
+    /// the text of the last stage reached. The matching exit registration is undone first, so a
+    /// failed load leaves no pending exit count.
+    /// </summary>
+    [SecurityCritical]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [DebuggerStepThrough]
+    internal unsafe static void InitializeLanguageSupport(b.LanguageSupport* support)
+    {
+        bool registered = false;
+        RuntimeHelpers.PrepareConstrainedRegions();
+        try
+        {
+            // Each stage stores its own failure text in the handle before it starts. The catch
+            // blocks then report the stage that actually failed.
+            SetHandleText((gz*)support, "The C++ module failed to load.\n");
+            RuntimeHelpers.PrepareConstrainedRegions();
+            try
+            {
+
+            }
+            finally
+            {
+                Interlocked.Increment(ref pq);
+                registered = true;
+            }
+            apw(support);
+        }
+        catch (Exception exception)
+        {
+            // Cleanup decrements the count, so it may run only if this call incremented it.
+            // Otherwise another registration would be released.
+            if (registered)
+            {
+                CleanupAfterFailure(support, exception);
+            }
+            // This throws unconditionally. When cleanup itself fails, CleanupAfterFailure has
+            // already thrown the nested form, and this line is not reached.
+            ThrowModuleLoadException(GetHandleText((gz*)support), exception);
+        }
+        catch
+        {
+            if (registered)
+            {
+                CleanupAfterFailure(support, null);
+            }
+            ThrowModuleLoadException(GetHandleText((gz*)support), (Exception)null);
+        }
+    }
+
+    /// <summary>
+    /// The first 8 bytes of the handle block hold a GCHandle made by AllocateHandle. Reading it
+    /// after FreeHandle fails, because the stored value is then zero.
+    /// </summary>
+    [SecuritySafeCritical]
+    internal unsafe static string GetHandleText(gz* handle)
+    {
+        IntPtr value = new IntPtr(*((long*)handle));
+        GCHandle gCHandle = GCHandle.FromIntPtr(value);
+        return (string)gCHandle.Target;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal unsafe static gz* SetHandleText(gz* handle, string text)
+    {
+        IntPtr value = new IntPtr(*((long*)handle));
+        GCHandle gCHandle = GCHandle.FromIntPtr(value);
+        gCHandle.Target = text;
+        return handle;
+    }
+
+    /// <summary>
+    /// Frees the GCHandle and zeroes the slot. A second call would pass zero to FromIntPtr.
+    /// </summary>
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal unsafe static void FreeHandle(gz* handle)
+    {
+        IntPtr value = new IntPtr(*((long*)handle));
+        GCHandle gCHandle = GCHandle.FromIntPtr(value);
+        gCHandle.Free();
+        *((long*)handle) = 0L;
+    }
+
+    /// <summary>
+    /// The handle starts with a null target. SetHandleText fills it in later, so GetHandleText
+    /// returns null until a text has been set.
+    /// </summary>
+    [SecuritySafeCritical]
+    [DebuggerStepThrough]
+    internal unsafe static gz* AllocateHandle(gz* handle)
+    {
+        IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
+        *((long*)handle) = (long)intPtr;
+        return handle;
+    }
+
+    /// <summary>
+    /// Returns null when no handle is stored. Otherwise it returns the GCHandle itself, boxed, not
+    /// its target.
+    /// </summary>
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal unsafe static ValueType GetManagedState()
+    {
+        if (ManagedStateHandle != null)
+        {
+            IntPtr value = new IntPtr(ManagedStateHandle);
+            return (ValueType)GCHandle.FromIntPtr(value);
+        }
+        return null;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal unsafe static void SetManagedState(object value)
+    {
+        // The cached handle is cleared before aqm stores the new object, so the stale handle is
+        // never read back.
+        ManagedStateHandle = (void*)0L;
+        aqm(value);
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool HasManagedState()
+    {
+        int result;
+        if (aqn() == null)
+        {
+            result = 0;
+        }
+        else
+        {
+            result = 1;
+        }
+        return (byte)result != 0;
+    }
+
+    /// <summary>
+    /// Reference-counted. The first acquire creates the state object and starts the count at 0
+    /// before incrementing it. Every acquire must be paired with ReleaseManagedState.
+    /// </summary>
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void AcquireManagedState()
+    {
+        if (!HasManagedState())
+        {
+            SetManagedState(new object());
+            ManagedStateRefCount = 0;
+        }
+        ManagedStateRefCount++;
+    }
+
+    /// <summary>
+    /// When the count returns to zero, aqo runs. A release without a matching acquire drives the
+    /// count negative, so aqo is never reached again.
+    /// </summary>
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void ReleaseManagedState()
+    {
+        ManagedStateRefCount--;
+        if (ManagedStateRefCount == 0)
+        {
+            aqo();
+        }
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool EnterManagedState()
+    {
+        AcquireManagedState();
+        return HasManagedState();
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void LeaveManagedState()
+    {
+        ReleaseManagedState();
+    }
+
+    /// <summary>
+    /// Creates an empty exit-callback list. 256 bytes hold 32 eight-byte function pointers, which
+    /// is why the capacity is 32. Begin equal to end means no callbacks yet. The begin pointer is
+    /// stored encoded, so readers must decode it before use.
+    /// </summary>
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal unsafe static int _initatexit_m()
+    {
+        bool flag = true;
+        int num = 0;
+        if (EnterManagedState() == flag)
+        {
+            IntPtr intPtr = Marshal.AllocHGlobal(256);
+            qh = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
+            ql = qh;
+            qi = 32uL;
+            num = 1;
+        }
+        // Returns 0 when managed state could not be entered. In that case the list fields are left
+        // unchanged.
+        return num;
+    }
+
+    /// <summary>
+    /// Same layout as _initatexit_m: 32 slots in 256 bytes, empty when begin equals end. Unlike
+    /// that method, this one always reports success, even if no list was allocated.
+    /// </summary>
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal unsafe static int _initatexit_app_domain()
+    {
+        bool flag = true;
+        if (EnterManagedState() == flag)
+        {
+            IntPtr intPtr = Marshal.AllocHGlobal(256);
+            __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
+            __onexitend_app_domain = __onexitbegin_app_domain;
+            __exit_list_size_app_domain = 32uL;
+        }
+        return 1;
+    }
+
+    [DebuggerStepThrough]
+    internal static ModuleHandle GetThisModuleHandle()
+    {
+        return typeof(b.ThisModule).Module.ModuleHandle;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal unsafe static delegate*<void*> ResolveFunctionPointer(delegate*<void*> methodToken)
+    {
+        // The value passed in is a metadata method token, not a real address. It is resolved
+        // against this module to obtain the callable pointer.
+        IntPtr functionPointer = GetThisModuleHandle().ResolveMethodHandle((int)methodToken).GetFunctionPointer();
+        return (delegate*<void*>)functionPointer.ToPointer();
+    }
+
+}
