@@ -9,6 +9,7 @@ using LandeTor.Audio;
 using LandeTor.Mathematics;
 using LandeTor.Multimedia;
 using Native;
+using std;
 
 internal partial class Module1
 {
@@ -69,7 +70,7 @@ internal partial class Module1
     internal unsafe extern static ulong ChunkRead(RiffStream.Chunk* chunk, ulong size, void* buffer);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("ucrtbase.dll", EntryPoint = "perror", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static void NativeTextA(sbyte* text);
 
@@ -109,13 +110,13 @@ internal partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     internal unsafe extern static Bay32* StringCopy(Bay32* target, Bay32* source);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("ucrtbase.dll", EntryPoint = "lround", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal extern static int lround(double value);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("ucrtbase.dll", EntryPoint = "_Dtest", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static short _Dtest(double* value);
 
@@ -124,54 +125,58 @@ internal partial class Module1
     internal unsafe extern static void _ThrowException(int code, Bay32* file, int line);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("ucrtbase.dll", EntryPoint = "puts", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static void NativeTextB(sbyte* text);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__CxxUnregisterExceptionObject", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal unsafe extern static void __CxxUnregisterExceptionObject(void* exceptionObject, int rethrow);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__CxxQueryExceptionSize", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal extern static int __CxxQueryExceptionSize();
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__CxxDetectRethrow", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal unsafe extern static int __CxxDetectRethrow(void* exceptionPointers);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__CxxRegisterExceptionObject", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal unsafe extern static int __CxxRegisterExceptionObject(void* exceptionPointers, void* storage);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__CxxExceptionFilter", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static int __CxxExceptionFilter(void* exceptionPointers, void* type, int flags, void* handler);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("vcruntime140.dll", EntryPoint = "_CxxThrowException", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal unsafe extern static void _CxxThrowException(void* exceptionObject, _s__ThrowInfo* throwInfo);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void delete(void* pointer, ulong size);
+    internal unsafe static void delete(void* pointer, ulong size)
+    {
+        Marshal.FreeHGlobal(new IntPtr(pointer));
+    }
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("ucrtbase.dll", EntryPoint = "_invalid_parameter_noinfo_noreturn", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal extern static void _invalid_parameter_noinfo_noreturn();
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void* @new(ulong size);
+    internal unsafe static void* @new(ulong size)
+    {
+        return Marshal.AllocHGlobal(new IntPtr((long)size)).ToPointer();
+    }
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__std_terminate", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal extern static void NativeNoArgumentCall();
@@ -180,26 +185,28 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal unsafe extern static void DeallocateSized(void* pointer, ulong size);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void delete(void* pointer);
+    internal unsafe static void delete(void* pointer)
+    {
+        Marshal.FreeHGlobal(new IntPtr(pointer));
+    }
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__std_exception_destroy", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static void __std_exception_destroy(__std_exception_data* data);
 
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__std_exception_copy", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static void __std_exception_copy(__std_exception_data* source, __std_exception_data* target);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("ucrtbase.dll", EntryPoint = "memmove", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal unsafe extern static void* memmove(void* target, void* source, ulong size);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("ucrtbase.dll", EntryPoint = "ldexp", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal extern static double ldexp(double value, int exponent);
@@ -256,7 +263,7 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal unsafe extern static void _ThrowIfFailed(int result, Bay32* file, int line);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("shlwapi.dll", EntryPoint = "PathFileExistsW", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal unsafe extern static int PathFileExistsW(char* path);
@@ -370,14 +377,14 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal unsafe extern static AudioOutput* AudioOutputConstruct(AudioOutput* output, Vault16* settings);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("ucrtbase.dll", EntryPoint = "round", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal extern static double round(double value);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("ucrtbase.dll", EntryPoint = "roundf", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal extern static float roundf(float value);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -386,16 +393,16 @@ internal partial class Module1
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("ucrtbase.dll", EntryPoint = "_cexit", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal extern static void _cexit();
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("kernel32.dll", EntryPoint = "Sleep", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal extern static void Sleep(uint milliseconds);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("ucrtbase.dll", EntryPoint = "abort", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     internal extern static void abort();
 
@@ -403,14 +410,14 @@ internal partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     internal extern static void __security_init_cookie();
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__FrameUnwindFilter", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal unsafe extern static int __FrameUnwindFilter(_EXCEPTION_POINTERS* exceptionPointers);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+    [DllImport("ucrtbase.dll", EntryPoint = "terminate", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal extern static void terminate();
 
     internal unsafe static void delete(void* pointer, void* place)

@@ -4,6 +4,18 @@ using Dorvonia.Windows.Data;
 
 namespace Dorvonia.Windows.Controls
 {
+    public delegate void KeyTappedEventHandler(object sender, KeyTappedEventArgs e);
+
+    /// <summary>
+    /// The states a key shows; each is an index into the key's colours.
+    /// </summary>
+    public enum KeyState
+    {
+        Normal,
+        Emphasized,
+        Selected,
+    }
+
     /// <summary>
     /// Piano keyboard whose template supplies keys named Key00 to Key7f, one per note number
     /// 0..127.
@@ -58,6 +70,11 @@ namespace Dorvonia.Windows.Controls
             {
                 _keys[key].State = state;
             }
+        }
+
+        public void SetKeyState(int key, KeyState state)
+        {
+            SetKeyState(key, (int)state);
         }
 
         protected void OnKeyTapped(int key)
