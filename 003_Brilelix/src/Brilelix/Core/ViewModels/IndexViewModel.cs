@@ -27,6 +27,14 @@ namespace Brilelix.Core.ViewModels
         public unsafe int SampleId
         {
             get { return Module1.Index_SampleId_Get(Index); }
+            set
+            {
+                if (SampleId != value)
+                {
+                    Module1.Index_SampleId_Set(Index, value);
+                    OnIndexFieldChanged();
+                }
+            }
         }
         public string SampleName
         {
@@ -41,10 +49,26 @@ namespace Brilelix.Core.ViewModels
         public unsafe int TopKey
         {
             get { return Module1.Index_TopKey_Get(Index); }
+            set
+            {
+                if (TopKey != value)
+                {
+                    Module1.Index_TopKey_Set(Index, value);
+                    OnIndexFieldChanged();
+                }
+            }
         }
         public unsafe int OriginalKey
         {
             get { return Module1.Index_OriginalKey_Get(Index); }
+            set
+            {
+                if (OriginalKey != value)
+                {
+                    Module1.Index_OriginalKey_Set(Index, value);
+                    OnIndexFieldChanged();
+                }
+            }
         }
         public unsafe bool ConstantPitch
         {

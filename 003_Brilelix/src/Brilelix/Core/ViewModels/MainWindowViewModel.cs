@@ -166,13 +166,13 @@ namespace Brilelix.Core.ViewModels
 		public unsafe Boolean AreUnknownFieldsEnabled
 		{
 			[return: MarshalAs(UnmanagedType.U1)]
-			get { return Native.Native.getAreUnknownFieldsEnabled(MainDataModel); }
+			get { return Module1.AreUnknownFieldsEnabled(MainDataModel); }
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
 				// The native setter reports whether the value changed, and notification is raised
 				// only in that case.
-				if (Native.Native.setAreUnknownFieldsEnabled(MainDataModel, value))
+				if (Module1.SetUnknownFieldsEnabled(MainDataModel, value))
 					RaisePropertyChanged();
 			}
 		}
@@ -580,7 +580,7 @@ namespace Brilelix.Core.ViewModels
 			if (mainDataModel != null)
 			{
 				Native.Native.freeResources(mainDataModel);
-				Native.Native.delete(mainDataModel, 344UL);
+				Module1.delete(mainDataModel, 344UL);
 			}
 			_mainDataModel = null;
 		}
@@ -605,7 +605,7 @@ namespace Brilelix.Core.ViewModels
 		/// </summary>
 		internal unsafe void OptimizeSamples()
 		{
-			Native.Native.optimize(MainDataModel);
+			Module1.RebuildImage(MainDataModel);
 			IsModified = true;
 			for (var i = 0; i < Samples.Count; i++)
 			{

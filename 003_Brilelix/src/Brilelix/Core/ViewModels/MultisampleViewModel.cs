@@ -92,6 +92,81 @@ namespace Brilelix.Core.ViewModels
             get { return _checkIndicesCommand; }
         }
 
+        internal unsafe MultisampleViewModel(Pod16* multisample, MainWindowViewModel mainWindowViewModel)
+        {
+            _multisample = multisample;
+            _mainWindowViewModel = mainWindowViewModel;
+            _indices = new ObservableCollection<IndexViewModel>();
+            Bale24* indexList = Module1.GetIndexList(mainWindowViewModel.MainDataModel);
+            for (int i = 0; i < IndexCount; i++)
+            {
+                _indices.Add(new IndexViewModel((Cask16*)Module1.At(indexList, StartIndex + i), mainWindowViewModel, this));
+            }
+            _indices.CollectionChanged += IndicesOnCollectionChanged;
+            _appendIndexCommand = new RelayCommand(() => AddIndex());
+            _insertIndexCommand = new RelayCommand(() => AddIndex(SelectedIndex.Number), InsertIndexCommandOnCanExecute);
+            _upIndexCommand = new RelayCommand(() => MoveIndex(-1), UpIndexCommandOnCanExecute);
+            _downIndexCommand = new RelayCommand(() => MoveIndex(1), DownIndexCommandOnCanExecute);
+            _removeIndexCommand = new RelayCommand(() => DeleteIndex(SelectedIndex.Number), RemoveIndexCommandOnCanExecute);
+            _checkIndicesCommand = new RelayCommand(CheckIndicesCommandOnExecute);
+        }
+
+        /// <summary>
+        /// Adds an index with no sample at a position, the end by default, and selects it.
+        /// </summary>
+        public unsafe void AddIndex(int position = -1)
+        {
+            if (position < 0)
+            {
+                position = Indices.Count;
+            }
+            Module1.AddIndex(MainWindowViewModel.MainDataModel, Number, position);
+            Bale24* indexList = Module1.GetIndexList(MainWindowViewModel.MainDataModel);
+            Indices.Insert(position, new IndexViewModel((Cask16*)Module1.At(indexList, StartIndex + position), MainWindowViewModel, this));
+            SelectedIndex = Indices[position];
+            MainWindowViewModel.IsModified = true;
+        }
+
+        public unsafe void DeleteIndex(int index)
+        {
+            if (SelectedIndex == Indices[index])
+            {
+                SelectedIndex = null;
+            }
+            Module1.RemoveIndex(MainWindowViewModel.MainDataModel, Number, index);
+            Indices.RemoveAt(index);
+            MainWindowViewModel.IsModified = true;
+        }
+
+        /// <summary>
+        /// Top keys must rise strictly from index to index and stay within 0 … 127.
+        /// </summary>
+        public void CheckIndices()
+        {
+            for (int i = 0; i < Indices.Count; i++)
+            {
+                int topKey = Indices[i].TopKey;
+                if (127 < topKey || (0 < i && topKey <= Indices[i - 1].TopKey))
+                {
+                    throw new Exception("Index " + i + " has an invalid top key value: " + topKey + ".");
+                }
+            }
+        }
+
+        private unsafe void MoveIndex(int step)
+        {
+            int index = SelectedIndex.Number;
+            Module1.MoveIndex(MainWindowViewModel.MainDataModel, Number, index, index + step);
+            Indices.Move(index, index + step);
+            MainWindowViewModel.IsModified = true;
+        }
+
+        private void CheckIndicesCommandOnExecute()
+        {
+            CheckIndices();
+            MainWindowViewModel.ShowMessageBox("These indices have valid top key values.", "OK");
+        }
+
         /// <summary>
         /// The selection is cleared first so no command keeps targeting an item about to be
         /// disposed.
