@@ -14,5 +14,10 @@ namespace Brilelix
          DataContext = importWindowViewModel;
          InitializeComponent();
       }
+
+      private void OkButtonOnClick(object sender, RoutedEventArgs e)
+      {
+         DialogResult = true;
+      }
    }
 }

@@ -76,7 +76,7 @@ namespace Brilelix
          }
       }
 
-      private void KeyRangeKeyboardOnKeyTapped(object sender, KeyTappedEventArgs e)
+      private void KeyRangeKeyboardOnKeyTapped(object sender, Dorvonia.Windows.Controls.KeyTappedEventArgs e)
       {
          if (_mainWindowViewModel != null && _selectedIndex != null)
          {
@@ -88,6 +88,30 @@ namespace Brilelix
             if (_mainWindowViewModel.IsOriginalKeyTappingEnabled)
                _selectedIndex.OriginalKey = e.Key;
          }
+      }
+
+      private void ExitMenuItemOnClick(object sender, RoutedEventArgs e)
+      {
+         Close();
+      }
+
+      private void MainWindowOnClosing(object sender, CancelEventArgs e)
+      {
+         _mainWindowViewModel?.ExitConfirmCommand.Execute(e);
+      }
+
+      /// <summary>
+      /// A Play button plays while it is held; its Tag is the point: 0 the start, 1 to 8 the
+      /// offsets.
+      /// </summary>
+      private void PlayButtonOnPreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+      {
+         _mainWindowViewModel?.SelectedSample?.Play(int.Parse((string)((FrameworkElement)sender).Tag));
+      }
+
+      private void PlayButtonOnPreviewMouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+      {
+         _mainWindowViewModel?.SelectedSample?.Stop();
       }
 
       private void SelectKeyboardKeys()

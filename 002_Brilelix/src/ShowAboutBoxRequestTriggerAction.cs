@@ -15,7 +15,7 @@ namespace Brilelix
       protected override void Invoke(InteractionRequestedEventArgs e)
       {
          // Owned by the main window so the dialog stays in front of it and is modal to it.
-         var dialog = new VersionInformationDialog
+         var dialog = new VersionInformation
          {
             Owner = Application.Current.MainWindow,
          };
@@ -34,7 +34,7 @@ namespace Brilelix
          // the dialog itself.
          dialog.AssemblyInformations.Add(new AssemblyInformation(Assembly.GetExecutingAssembly()));
          dialog.AssemblyInformations.Add(new AssemblyInformation(Assembly.GetAssembly(typeof (MainWindowViewModel))));
-         dialog.AssemblyInformations.Add(new AssemblyInformation(Assembly.GetAssembly(typeof (VersionInformationDialog))));
+         dialog.AssemblyInformations.Add(new AssemblyInformation(Assembly.GetAssembly(typeof (VersionInformation))));
 
          dialog.ShowDialog();
       }

@@ -1,7 +1,7 @@
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using Brilelix.Core;
+using Brilelix.Core.ViewModels;
 
 namespace Brilelix
 {
@@ -27,9 +27,9 @@ namespace Brilelix
 
 		private void CoreVersionTextBlock_Loaded(object sender, RoutedEventArgs e)
 		{
-			// Reads the assembly that defines ViewModel, so this shows the core library's identity
+			// Reads the assembly that defines MainWindowViewModel, so this shows the core library's identity
 			// even though the dialog lives in the user interface assembly.
-			CoreVersionTextBlock.Text = Assembly.GetAssembly(typeof (ViewModel)).FullName;
+			CoreVersionTextBlock.Text = Assembly.GetAssembly(typeof (MainWindowViewModel)).FullName;
 		}
 	}
 }

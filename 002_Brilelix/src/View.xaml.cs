@@ -10,7 +10,7 @@ using Microsoft.Win32;
 using Dorvonia.ComponentModel;
 using Dorvonia.Windows;
 using Dorvonia.Windows.Controls;
-using Brilelix.Core;
+using Brilelix.Core.ViewModels;
 
 using IOPath = System.IO.Path;
 using IOFile = System.IO.File;
@@ -23,9 +23,9 @@ namespace Brilelix {
 		#region Properties
 
 		/// <summary>
-		/// DataContext must be a ViewModel; the cast throws otherwise.
+		/// DataContext must be a MainWindowViewModel; the cast throws otherwise.
 		/// </summary>
-		private ViewModel Model => (ViewModel)DataContext;
+		private MainWindowViewModel Model => (MainWindowViewModel)DataContext;
 		
 		#endregion
 
@@ -45,7 +45,7 @@ namespace Brilelix {
 		/// </summary>
 		private bool SaveData() {
 			FolderBrowserDialog dlg = new FolderBrowserDialog();
-			dlg.SelectedPath = Model.CurrentPathName;
+			dlg.SelectedPath = Model.CurrentPath;
 			dlg.Description = "Select a folder to save \"META.IMG\" and \"SAMPLE.IMG\" in.";
 			if (dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK) return false;
 			string pathname = dlg.SelectedPath;
@@ -105,11 +105,11 @@ namespace Brilelix {
 			int lo = 0;
 			int hi = 0;
 			int origin = -1;
-			ViewModel.Index index = IndexListView.SelectedItem as ViewModel.Index;
+			IndexViewModel index = IndexListView.SelectedItem as IndexViewModel;
 			if (index != null) {
 				// The lower bound comes from the item above in the list, so this range depends on
 				// the list order of the indices.
-				if (0 < IndexListView.SelectedIndex) lo = ((ViewModel.Index)IndexListView.Items[IndexListView.SelectedIndex - 1]).TopKey;
+				if (0 < IndexListView.SelectedIndex) lo = ((IndexViewModel)IndexListView.Items[IndexListView.SelectedIndex - 1]).TopKey;
 				hi = index.TopKey;
 				origin = index.OriginalKey;
 			}
@@ -126,7 +126,7 @@ namespace Brilelix {
 			try {
 				// The audio output is released only when the close goes ahead. If an exception
 				// escapes, Cancel stays false and the window still closes.
-				if (CheckDataModification()) Model.IsAudioOutputDeviceActive = false;
+				if (CheckDataModification()) Model.IsSamplePlaybackEnabled = false;
 				else e.Cancel = true;
 			} catch (Exception ex) {
 				MessageBox.Show(ex.Message, "Error");
@@ -148,7 +148,7 @@ namespace Brilelix {
 			try {
 				if (!CheckDataModification()) return;
 				FolderBrowserDialog dlg = new FolderBrowserDialog();
-				dlg.SelectedPath = Model.CurrentPathName;
+				dlg.SelectedPath = Model.CurrentPath;
 				dlg.Description = "Select a folder that contains \"META.IMG\" and \"SAMPLE.IMG\".";
 				if (dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
 				SampleListView.SelectedIndex = -1;
@@ -175,7 +175,7 @@ namespace Brilelix {
 				dlg.Owner = this;
 				dlg.ImageSource = (BitmapSource)(Resources["LogoImage"] as BitmapImage);
 				dlg.AssemblyInformations.Add(new AssemblyInformation(Assembly.GetExecutingAssembly()));
-				dlg.AssemblyInformations.Add(new AssemblyInformation(Assembly.GetAssembly(typeof(ViewModel))));
+				dlg.AssemblyInformations.Add(new AssemblyInformation(Assembly.GetAssembly(typeof(MainWindowViewModel))));
 				dlg.AssemblyInformations.Add(new AssemblyInformation(Assembly.GetAssembly(typeof(BindableBase))));
 				dlg.ShowDialog();
 			} catch (Exception ex) {
@@ -208,7 +208,7 @@ namespace Brilelix {
 		}
 		private void ExportSampleButton_Click(object sender, RoutedEventArgs e) {
 			try {
-				ViewModel.Sample sample = SampleListView.SelectedItem as ViewModel.Sample;
+				SampleViewModel sample = SampleListView.SelectedItem as SampleViewModel;
 				if (sample == null) return;
 				SaveFileDialog dlg = new SaveFileDialog();
 				dlg.DefaultExt = "wav";
@@ -306,37 +306,37 @@ namespace Brilelix {
 		/// start and 1 to 8 are the offsets.
 		/// </summary>
 		private void SampleStartPlaybackButton_PreviewMouseDown(object sender, MouseButtonEventArgs e) {
-			if (SampleListView.SelectedItem is ViewModel.Sample sample) sample.Play(0);
+			if (SampleListView.SelectedItem is SampleViewModel sample) sample.Play(0);
 		}
 		private void SampleOffset1PlaybackButton_PreviewMouseDown(object sender, MouseButtonEventArgs e) {
-			if (SampleListView.SelectedItem is ViewModel.Sample sample) sample.Play(1);
+			if (SampleListView.SelectedItem is SampleViewModel sample) sample.Play(1);
 		}
 		private void SampleOffset2PlaybackButton_PreviewMouseDown(object sender, MouseButtonEventArgs e) {
-			if (SampleListView.SelectedItem is ViewModel.Sample sample) sample.Play(2);
+			if (SampleListView.SelectedItem is SampleViewModel sample) sample.Play(2);
 		}
 		private void SampleOffset3PlaybackButton_PreviewMouseDown(object sender, MouseButtonEventArgs e) {
-			if (SampleListView.SelectedItem is ViewModel.Sample sample) sample.Play(3);
+			if (SampleListView.SelectedItem is SampleViewModel sample) sample.Play(3);
 		}
 		private void SampleOffset4PlaybackButton_PreviewMouseDown(object sender, MouseButtonEventArgs e) {
-			if (SampleListView.SelectedItem is ViewModel.Sample sample) sample.Play(4);
+			if (SampleListView.SelectedItem is SampleViewModel sample) sample.Play(4);
 		}
 		private void SampleOffset5PlaybackButton_PreviewMouseDown(object sender, MouseButtonEventArgs e) {
-			if (SampleListView.SelectedItem is ViewModel.Sample sample) sample.Play(5);
+			if (SampleListView.SelectedItem is SampleViewModel sample) sample.Play(5);
 		}
 		private void SampleOffset6PlaybackButton_PreviewMouseDown(object sender, MouseButtonEventArgs e) {
-			if (SampleListView.SelectedItem is ViewModel.Sample sample) sample.Play(6);
+			if (SampleListView.SelectedItem is SampleViewModel sample) sample.Play(6);
 		}
 		private void SampleOffset7PlaybackButton_PreviewMouseDown(object sender, MouseButtonEventArgs e) {
-			if (SampleListView.SelectedItem is ViewModel.Sample sample) sample.Play(7);
+			if (SampleListView.SelectedItem is SampleViewModel sample) sample.Play(7);
 		}
 		private void SampleOffset8PlaybackButton_PreviewMouseDown(object sender, MouseButtonEventArgs e) {
-			if (SampleListView.SelectedItem is ViewModel.Sample sample) sample.Play(8);
+			if (SampleListView.SelectedItem is SampleViewModel sample) sample.Play(8);
 		}
 		/// <summary>
 		/// Shared by every Play button, so releasing any of them stops the selected sample.
 		/// </summary>
 		private void SamplePlaybackButton_PreviewMouseUp(object sender, MouseButtonEventArgs e) {
-			if (SampleListView.SelectedItem is ViewModel.Sample sample) sample.Stop();
+			if (SampleListView.SelectedItem is SampleViewModel sample) sample.Stop();
 		}
 
 
@@ -360,14 +360,14 @@ namespace Brilelix {
 		}
 		private void AddIndexButton_Click(object sender, RoutedEventArgs e) {
 			try {
-				if (MultisampleListView.SelectedItem is ViewModel.Multisample multisample) multisample.AddIndex();
+				if (MultisampleListView.SelectedItem is MultisampleViewModel multisample) multisample.AddIndex();
 			} catch (Exception ex) {
 				MessageBox.Show(ex.Message, "Error");
 			}
 		}
 		private void DeleteIndexButton_Click(object sender, RoutedEventArgs e) {
 			try {
-				if (!(MultisampleListView.SelectedItem is ViewModel.Multisample multisample)) return;
+				if (!(MultisampleListView.SelectedItem is MultisampleViewModel multisample)) return;
 				int index = IndexListView.SelectedIndex;
 				if (0 <= index) {
 					multisample.DeleteIndex(index);
@@ -379,7 +379,7 @@ namespace Brilelix {
 		}
 		private void CheckIndicesButton_Click(object sender, RoutedEventArgs e) {
 			try {
-				if (MultisampleListView.SelectedItem is ViewModel.Multisample multisample) {
+				if (MultisampleListView.SelectedItem is MultisampleViewModel multisample) {
 					// Invalid top keys surface as an exception shown by the catch below, so the OK
 					// message appears only when the check passes.
 					multisample.CheckIndices();
@@ -411,7 +411,7 @@ namespace Brilelix {
 			if (Offset7AddressTapCheckBox.IsChecked == true) Offset7AddressUpDown.Value = address;
 			if (Offset8AddressTapCheckBox.IsChecked == true) Offset8AddressUpDown.Value = address;
 		}
-		private void KeyRangeKeyboard_KeyTapped(object sender, KeyTappedEventArgs e) {
+		private void KeyRangeKeyboard_KeyTapped(object sender, Dorvonia.Windows.Controls.KeyTappedEventArgs e) {
 			// Both boxes may be checked, in which case one tap sets both keys.
 			if (TopKeyTapCheckBox.IsChecked == true) TopKeyUpDown.NoteNumber = e.Key;
 			if (OriginalKeyTapCheckBox.IsChecked == true) OriginalKeyUpDown.NoteNumber = e.Key;

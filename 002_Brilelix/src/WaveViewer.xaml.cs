@@ -70,7 +70,7 @@ namespace Brilelix
             // Converts a click to an absolute address: scroll offset plus x divided by pixels per
             // address, plus the sample start. Example: scroll 100, x 50, ratio 2, start 1000 gives
             // 1125.
-            var address = (uint) Math.Round(PositionScrollBar.Value + (position.X / ViewRatio) + _selectedSample.StartAddress);
+            var address = (uint) GetAddress(position);
 
             // Each enabled tapping mode receives the same address, so several markers can be set
             // by one click.
@@ -107,6 +107,15 @@ namespace Brilelix
             if (_mainWindowViewModel.IsOffset8AddressTappingEnabled)
                _selectedSample.Offset8Address = address;
          }
+      }
+
+      /// <summary>
+      /// The address under a point of BackgroundRectangle: scroll offset plus x divided by pixels
+      /// per address, plus the sample start.
+      /// </summary>
+      internal int GetAddress(Point position)
+      {
+         return (int) Math.Round(PositionScrollBar.Value + (position.X / ViewRatio) + (_selectedSample?.StartAddress ?? 0));
       }
 
       private void MainWindowViewModelOnPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -219,7 +228,7 @@ namespace Brilelix
          AdjustLines();
       }
 
-      private void AdjustScrollBar()
+      internal void AdjustScrollBar()
       {
          if (_selectedSample != null)
          {
@@ -248,7 +257,7 @@ namespace Brilelix
          }
       }
 
-      private void Redraw()
+      internal void Redraw()
       {
          // Number of addresses that fit on screen; width 600 at ratio 2 gives 300 points.
          var dataLength = (int) (BackgroundRectangle.ActualWidth/ViewRatio);
@@ -295,7 +304,7 @@ namespace Brilelix
             dataPoints.RemoveAt(dataPoints.Count - 1);
       }
 
-      private void AdjustLines()
+      internal void AdjustLines()
       {
          if (_selectedSample != null)
          {

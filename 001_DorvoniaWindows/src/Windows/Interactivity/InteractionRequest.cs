@@ -53,17 +53,16 @@ namespace Dorvonia.Windows.Interactivity
 
     /// <summary>
     /// Answers a request raised through an EventTrigger on the request's Raised event, then runs
-    /// the request's callback.
+    /// the request's callback; on any other event, such as a menu item's Click, it answers a
+    /// request with no context.
     /// </summary>
     public abstract class InteractionRequestTriggerAction : TriggerAction<FrameworkElement>
     {
         protected override void Invoke(object parameter)
         {
-            if (parameter is InteractionRequestedEventArgs e)
-            {
-                Invoke(e);
-                e.Callback?.Invoke();
-            }
+            var e = parameter as InteractionRequestedEventArgs ?? new InteractionRequestedEventArgs(null, null);
+            Invoke(e);
+            e.Callback?.Invoke();
         }
 
         protected abstract void Invoke(InteractionRequestedEventArgs e);

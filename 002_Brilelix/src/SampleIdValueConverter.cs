@@ -1,0 +1,23 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace Brilelix
+{
+    /// <summary>
+    /// A SampleId to its entry in SampleNames and back: entry 0 is no sample (-1), entry n + 1 is
+    /// sample n.
+    /// </summary>
+    internal class SampleIdValueConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return (int)value + 1;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return (int)value - 1;
+        }
+    }
+}
