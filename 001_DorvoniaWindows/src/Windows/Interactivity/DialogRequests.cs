@@ -24,12 +24,26 @@ namespace Dorvonia.Windows.Interactivity
         }
     }
 
-    public class ShowOpenFileDialogRequestConfirmation : Confirmation
+    /// <summary>
+    /// A file dialog's title, filter and the file name chosen.
+    /// </summary>
+    public class FileDialogRequestConfirmation : Confirmation
     {
         public string FileName { get; set; }
 
         public string Filter { get; set; }
+
+        internal void Show(FileDialog dialog)
+        {
+            dialog.Title = Title;
+            dialog.Filter = Filter;
+            dialog.FileName = FileName;
+            Confirmed = dialog.ShowDialog() == true;
+            FileName = dialog.FileName;
+        }
     }
+
+    public class ShowOpenFileDialogRequestConfirmation : FileDialogRequestConfirmation { }
 
     public class ShowOpenFileDialogRequest : InteractionRequest<ShowOpenFileDialogRequestConfirmation> { }
 
@@ -37,19 +51,11 @@ namespace Dorvonia.Windows.Interactivity
     {
         protected override void Invoke(InteractionRequestedEventArgs e)
         {
-            var confirmation = (ShowOpenFileDialogRequestConfirmation)e.Context;
-            var dialog = new OpenFileDialog { Title = confirmation.Title, Filter = confirmation.Filter, FileName = confirmation.FileName };
-            confirmation.Confirmed = dialog.ShowDialog() == true;
-            confirmation.FileName = dialog.FileName;
+            ((ShowOpenFileDialogRequestConfirmation)e.Context).Show(new OpenFileDialog());
         }
     }
 
-    public class ShowSaveFileDialogRequestConfirmation : Confirmation
-    {
-        public string FileName { get; set; }
-
-        public string Filter { get; set; }
-    }
+    public class ShowSaveFileDialogRequestConfirmation : FileDialogRequestConfirmation { }
 
     public class ShowSaveFileDialogRequest : InteractionRequest<ShowSaveFileDialogRequestConfirmation> { }
 
@@ -57,10 +63,7 @@ namespace Dorvonia.Windows.Interactivity
     {
         protected override void Invoke(InteractionRequestedEventArgs e)
         {
-            var confirmation = (ShowSaveFileDialogRequestConfirmation)e.Context;
-            var dialog = new SaveFileDialog { Title = confirmation.Title, Filter = confirmation.Filter, FileName = confirmation.FileName };
-            confirmation.Confirmed = dialog.ShowDialog() == true;
-            confirmation.FileName = dialog.FileName;
+            ((ShowSaveFileDialogRequestConfirmation)e.Context).Show(new SaveFileDialog());
         }
     }
 }
