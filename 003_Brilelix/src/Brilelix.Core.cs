@@ -7,7 +7,6 @@ using System.Security;
 using System.Threading;
 using LandeTor.Audio;
 using LandeTor.Mathematics;
-using LandeTor.Multimedia;
 using Native;
 using std;
 
@@ -62,100 +61,42 @@ internal partial class Module1
     public unsafe extern static void* EncodePointer(void* _Ptr);
 
     [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static WaveStream.DataChunk* WaveGetDataChunk(WaveStream* wave);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static ulong ChunkRead(RiffStream.Chunk* chunk, ulong size, void* buffer);
-
-    [SuppressUnmanagedCodeSecurity]
     [DllImport("ucrtbase.dll", EntryPoint = "perror", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static void NativeTextA(sbyte* text);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static int WaveGetChannelCount(WaveStream* wave);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static long WaveGetFrameCount(WaveStream* wave);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static AudioSampleType WaveGetSampleType(WaveStream* wave);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void WaveDestroy(WaveStream* wave);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static WaveStream* WaveConstruct(WaveStream* wave, LandeTor.Core.Stream* stream);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static void FileStreamDestroy(LandeTor.Core.FileStream* stream);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static LandeTor.Core.FileStream* FileStreamConstruct(LandeTor.Core.FileStream* stream, Bay32* path, LandeTor.Core.Stream.Mode mode);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static Bay32* StringConcat(Bay32* result, Bay32* left, Bay32* right);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static Bay32* StringCopy(Bay32* target, Bay32* source);
 
     [DllImport("ucrtbase.dll", EntryPoint = "lround", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     internal extern static int lround(double value);
 
     [SuppressUnmanagedCodeSecurity]
     [DllImport("ucrtbase.dll", EntryPoint = "_Dtest", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static short _Dtest(double* value);
 
     [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static void _ThrowException(int code, Bay32* file, int line);
-
-    [SuppressUnmanagedCodeSecurity]
     [DllImport("ucrtbase.dll", EntryPoint = "puts", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static void NativeTextB(sbyte* text);
 
     [DllImport("vcruntime140.dll", EntryPoint = "__CxxUnregisterExceptionObject", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal unsafe extern static void __CxxUnregisterExceptionObject(void* exceptionObject, int rethrow);
 
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("vcruntime140.dll", EntryPoint = "__CxxQueryExceptionSize", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal extern static int __CxxQueryExceptionSize();
 
     [DllImport("vcruntime140.dll", EntryPoint = "__CxxDetectRethrow", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal unsafe extern static int __CxxDetectRethrow(void* exceptionPointers);
 
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("vcruntime140.dll", EntryPoint = "__CxxRegisterExceptionObject", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal unsafe extern static int __CxxRegisterExceptionObject(void* exceptionPointers, void* storage);
 
     [DllImport("vcruntime140.dll", EntryPoint = "__CxxExceptionFilter", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static int __CxxExceptionFilter(void* exceptionPointers, void* type, int flags, void* handler);
 
     [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("vcruntime140.dll", EntryPoint = "_CxxThrowException", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal unsafe extern static void _CxxThrowException(void* exceptionObject, _s__ThrowInfo* throwInfo);
 
@@ -167,7 +108,6 @@ internal partial class Module1
 
     [SuppressUnmanagedCodeSecurity]
     [DllImport("ucrtbase.dll", EntryPoint = "_invalid_parameter_noinfo_noreturn", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     internal extern static void _invalid_parameter_noinfo_noreturn();
 
     [SuppressUnmanagedCodeSecurity]
@@ -177,13 +117,8 @@ internal partial class Module1
     }
 
     [DllImport("vcruntime140.dll", EntryPoint = "__std_terminate", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal extern static void NativeNoArgumentCall();
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void DeallocateSized(void* pointer, ulong size);
 
     [SuppressUnmanagedCodeSecurity]
     internal unsafe static void delete(void* pointer)
@@ -193,229 +128,48 @@ internal partial class Module1
 
     [DllImport("vcruntime140.dll", EntryPoint = "__std_exception_destroy", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static void __std_exception_destroy(__std_exception_data* data);
 
     [SuppressUnmanagedCodeSecurity]
     [DllImport("vcruntime140.dll", EntryPoint = "__std_exception_copy", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static void __std_exception_copy(__std_exception_data* source, __std_exception_data* target);
 
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("ucrtbase.dll", EntryPoint = "memmove", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal unsafe extern static void* memmove(void* target, void* source, ulong size);
 
     [DllImport("ucrtbase.dll", EntryPoint = "ldexp", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     internal extern static double ldexp(double value, int exponent);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void ExceptionDestroy(LandeTor.Core.Exception* exception);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static void ComExceptionDestroy(LandeTor.Core.ComException* exception);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static Bay32* StringFrom(Bay32* result, uint value);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void OutOfRangeExceptionDestroy(LandeTor.Core.OutOfRangeException* exception);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static LandeTor.Core.OutOfRangeException* OutOfRangeExceptionConstruct(LandeTor.Core.OutOfRangeException* exception, Bay32* first, Bay32* second, Bay32* third, Bay32* file, int line);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void _ThrowIfFalse([MarshalAs(UnmanagedType.U1)] bool condition, Bay32* message, Bay32* file, int line);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static Bay32* StringFrom(Bay32* result, int value);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void FileStreamWrite(LandeTor.Core.FileStream* stream, ulong size, void* buffer);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void FileStreamClose(LandeTor.Core.FileStream* stream);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static ulong FileStreamRead(LandeTor.Core.FileStream* stream, ulong size, void* buffer);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static void FileStreamOpen(LandeTor.Core.FileStream* stream, Bay32* path, LandeTor.Core.Stream.Mode mode);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static LandeTor.Core.FileStream* FileStreamConstruct(LandeTor.Core.FileStream* stream);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void _ThrowIfFailed(int result, Bay32* file, int line);
-
     [DllImport("shlwapi.dll", EntryPoint = "PathFileExistsW", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal unsafe extern static int PathFileExistsW(char* path);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static Chamber32* NarrowString(Chamber32* result, Bay32* source);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static Bay32* StringFrom(Bay32* result, Chamber32* source);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void _ThrowIfTrue([MarshalAs(UnmanagedType.U1)] bool condition, int code, Bay32* file, int line);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static void _ThrowIfFalse([MarshalAs(UnmanagedType.U1)] bool condition, int code, Bay32* file, int line);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static Bay32* ExceptionMessage(LandeTor.Core.Exception* exception);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static int ComExceptionResult(LandeTor.Core.ComException* exception);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static LandeTor.Core.ComInitializer* ComInitializerConstruct(LandeTor.Core.ComInitializer* initializer, [MarshalAs(UnmanagedType.U1)] bool flag);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static WaveStream.FormatChunk* WaveGetFormatChunk(WaveStream* wave);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static int FormatChunkValue(WaveStream.FormatChunk* chunk);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static long ChunkSize(RiffStream.Chunk* chunk);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static void FactChunkSetValue(WaveStream.FactChunk* chunk, uint value);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static WaveStream.FactChunk* WaveGetFactChunk(WaveStream* wave);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void ChunkWrite(RiffStream.Chunk* chunk, ulong size, void* buffer);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static void AutoLockDestroy(LandeTor.Core.CriticalSection.AutoLock* autoLock);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static LandeTor.Core.CriticalSection.AutoLock* AutoLockConstruct(LandeTor.Core.CriticalSection.AutoLock* autoLock, LandeTor.Core.CriticalSection* section);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static int DeviceValue(AudioOutput.Device* device);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void DeviceStart(AudioOutput.Device* device);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void DeviceStop(AudioOutput.Device* device);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void DeviceSetState(AudioOutput.Device* device, [MarshalAs(UnmanagedType.U1)] bool state);
-
-    [SuppressUnmanagedCodeSecurity]
-    [return: MarshalAs(UnmanagedType.U1)]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static bool DeviceIsActive(AudioOutput.Device* device);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static Bay32* DeviceName(AudioOutput.Device* device);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static Envelope24* AudioOutputDevices(AudioOutput* output);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static void RiffDestroy(RiffStream* stream);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static void WaveSetFormat(WaveStream* wave, int value, AudioSampleType sampleType);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static Drum16* AudioOutputBuffer(AudioOutput* output);
-
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal unsafe extern static void AudioOutputDestroy(AudioOutput* output);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static AudioOutput* AudioOutputConstruct(AudioOutput* output, Vault16* settings);
-
     [DllImport("ucrtbase.dll", EntryPoint = "round", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal extern static double round(double value);
 
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("ucrtbase.dll", EntryPoint = "roundf", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal extern static float roundf(float value);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void* _getFiberPtrId();
-
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("ucrtbase.dll", EntryPoint = "_cexit", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal extern static void _cexit();
 
     [DllImport("kernel32.dll", EntryPoint = "Sleep", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     internal extern static void Sleep(uint milliseconds);
 
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("ucrtbase.dll", EntryPoint = "abort", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     internal extern static void abort();
 
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    internal extern static void __security_init_cookie();
-
     [DllImport("vcruntime140.dll", EntryPoint = "__FrameUnwindFilter", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal unsafe extern static int __FrameUnwindFilter(_EXCEPTION_POINTERS* exceptionPointers);
 
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [DllImport("ucrtbase.dll", EntryPoint = "terminate", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     internal extern static void terminate();

@@ -1,7 +1,6 @@
 // Stand-in for LandeTor's audio output, a sound device that can't be had here: it keeps the
 // device list, the selected device, whether output is active, and the sample being played with
 // its range and position. It makes no sound, so the position stays where playback started.
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace LandeTor.Audio
@@ -32,9 +31,5 @@ namespace LandeTor.Audio
             IsActive = false;
             SampleId = -1;
         }
-
-        [StructLayout(LayoutKind.Sequential, Size = 8)]
-        [NativeCppClass]
-        internal struct Device { }
     }
 }

@@ -4,9 +4,6 @@ using System.Runtime.InteropServices;
 namespace Native
 {
     // Opaque mirrors of native types that the module's signatures name; no job reads their fields.
-    [StructLayout(LayoutKind.Sequential, Size = 32)]
-    [NativeCppClass]
-    internal struct Chamber32 { }
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
     internal struct Carton24 { }
@@ -64,15 +61,6 @@ namespace Native
     [StructLayout(LayoutKind.Sequential, Size = 64)]
     [NativeCppClass]
     internal struct Locker64 { }
-    [StructLayout(LayoutKind.Sequential, Size = 24)]
-    [NativeCppClass]
-    internal struct Envelope24 { }
-    [StructLayout(LayoutKind.Sequential, Size = 16)]
-    [NativeCppClass]
-    internal struct Drum16 { }
-    [StructLayout(LayoutKind.Sequential, Size = 16)]
-    [NativeCppClass]
-    internal struct Vault16 { }
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     [NativeCppClass]
     internal struct Key8 { }
