@@ -6,7 +6,7 @@ namespace Brilelix
 {
     /// <summary>
     /// A SampleId to its entry in SampleNames and back: entry 0 is no sample (-1), entry n + 1 is
-    /// sample n.
+    /// sample n. No selection (-1) names nothing and leaves the SampleId as it is.
     /// </summary>
     internal class SampleIdValueConverter : IValueConverter
     {
@@ -17,7 +17,7 @@ namespace Brilelix
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (int)value - 1;
+            return (int)value < 0 ? Binding.DoNothing : (int)value - 1;
         }
     }
 }

@@ -53,16 +53,25 @@ namespace Brilelix.Tests
                 IndexViewModel first = viewModel.SelectedMultisample.Indices[0], second = viewModel.SelectedMultisample.Indices[1];
                 first.SampleId = 0;
                 second.SampleId = 2;
+                // The index list's Sample column shows SampleName, so each edit must raise it.
+                var raised = new System.Collections.Generic.List<string>();
+                first.PropertyChanged += (s, e) => raised.Add("first." + e.PropertyName);
+                second.PropertyChanged += (s, e) => raised.Add("second." + e.PropertyName);
 
                 viewModel.SelectedSample = viewModel.Samples[0];
                 viewModel.RemoveSampleCommand.Execute(null);
                 Assert.Equal(new[] { "(none)", "B", "C" }, viewModel.SampleNames);
                 Assert.Equal((-1, 1, "C"), (first.SampleId, second.SampleId, second.SampleName));
+                Assert.Equal("(none)", first.SampleName);
+                Assert.Contains("first.SampleName", raised);
+                Assert.Contains("second.SampleName", raised);
 
+                raised.Clear();
                 viewModel.SelectedSample = viewModel.Samples[1];
                 viewModel.UpSampleCommand.Execute(null);
                 Assert.Equal(new[] { "(none)", "C", "B" }, viewModel.SampleNames);
                 Assert.Equal(0, second.SampleId);
+                Assert.Contains("second.SampleName", raised);
 
                 viewModel.CopySampleCommand.Execute(null);
                 Assert.Equal(new[] { "(none)", "C", "C", "B" }, viewModel.SampleNames);

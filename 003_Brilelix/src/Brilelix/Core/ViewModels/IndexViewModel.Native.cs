@@ -27,10 +27,6 @@ namespace Brilelix.Core.ViewModels
         private void OnIndexFieldChanged([CallerMemberName] string propertyName = null)
         {
             RaisePropertyChanged(propertyName);
-            if (propertyName == nameof(SampleId))
-            {
-                RaisePropertyChanged(nameof(SampleName));
-            }
             MainWindowViewModel.IsModified = true;
         }
     }

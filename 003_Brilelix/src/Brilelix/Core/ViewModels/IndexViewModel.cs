@@ -137,11 +137,15 @@ namespace Brilelix.Core.ViewModels
 
         /// <summary>
         /// Lets MultisampleViewModel raise Number and other notifications on this item when the
-        /// list around it changes.
+        /// list around it changes. A SampleId raise also raises SampleName, which reads it.
         /// </summary>
         internal void RaisePropertyChanged(string propertyName)
         {
             base.RaisePropertyChanged(propertyName);
+            if (propertyName == nameof(SampleId))
+            {
+                base.RaisePropertyChanged(nameof(SampleName));
+            }
         }
 
         private unsafe KromeSampleImage.Index* Index

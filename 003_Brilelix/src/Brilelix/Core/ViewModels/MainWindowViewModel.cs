@@ -739,8 +739,9 @@ namespace Brilelix.Core.ViewModels
 							{
 								IndexViewModel index = indices[y];
 								// Uses >= here, unlike Add, because an id equal to the removed
-								// position now refers to the following sample.
-								if (index.SampleId >= e.OldStartingIndex)
+								// position now refers to the following sample. An index that
+								// named the removed sample now names none (-1).
+								if (index.SampleId >= e.OldStartingIndex || index.SampleId < 0)
 									index.RaisePropertyChanged(nameof(IndexViewModel.SampleId));
 							}
 						}
