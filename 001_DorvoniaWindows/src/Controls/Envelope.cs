@@ -171,7 +171,8 @@ namespace Dorvonia.Windows.Controls
                     OnReleaseLevelChanged,
                     CoerceLevel));
         /// <summary>
-        /// These are private properties that cache the level-to-pixel mapping computed on resize.
+        /// These are private properties that cache the level-to-pixel mapping computed on resize
+        /// and when a bound changes.
         /// They are presumably read by the control template through bindings.
         /// </summary>
         private static readonly DependencyProperty YOffsetProperty =
@@ -483,6 +484,11 @@ namespace Dorvonia.Windows.Controls
                 this.SustainLevel);
             this.ReleaseLevel = Math.Max(newValue,
                 this.ReleaseLevel);
+            // The level-to-pixel mapping spans the bounds, so it follows them without a resize.
+            if (this._envelopeCurve != null)
+            {
+                this.EnvelopeCurve_SizeChanged(this._envelopeCurve, null!);
+            }
             // Listeners receive the requested new value. The level adjustments above have already
             // run when the event is raised.
             if (this.MinimumLevelChanged != null)
@@ -512,6 +518,10 @@ namespace Dorvonia.Windows.Controls
                 this.SustainLevel);
             this.ReleaseLevel = Math.Min(newValue,
                 this.ReleaseLevel);
+            if (this._envelopeCurve != null)
+            {
+                this.EnvelopeCurve_SizeChanged(this._envelopeCurve, null!);
+            }
             if (this.MaximumLevelChanged != null)
             {
                 this.MaximumLevelChanged(this, new RoutedPropertyChangedEventArgs<double>(
@@ -944,9 +954,9 @@ namespace Dorvonia.Windows.Controls
 
         private void EnvelopeCurve_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            // The sender is always the polyline the handler was attached to in OnApplyTemplate, so
-            // the null-forgiving dereference below depends on the handler being subscribed only
-            // there.
+            // The sender is always the polyline the handler was attached to in OnApplyTemplate, or
+            // that polyline passed by a bound change, so the null-forgiving dereference below
+            // depends on it. The event arguments are not read.
             var envelopeCurve = sender as Polyline;
             double yMaximum = this.MaximumLevel;
             // The floor of the scale is never above zero, so level 0 stays inside the drawn area

@@ -199,6 +199,16 @@ namespace Dorvonia.Windows.Controls
             }
         }
 
+        /// <summary>
+        /// A capture taken away before the release, by another element or the window losing
+        /// activation, ends the drag too.
+        /// </summary>
+        protected override void OnLostMouseCapture(MouseEventArgs e)
+        {
+            base.OnLostMouseCapture(e);
+            _isMouseCaptured = false;
+        }
+
         private static readonly DependencyProperty DialSizeProperty = DependencyProperty.Register("DialSize", typeof(double), typeof(Knob),
             new FrameworkPropertyMetadata(0.0));
 

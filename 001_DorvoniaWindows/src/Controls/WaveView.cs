@@ -198,11 +198,11 @@ namespace Dorvonia.Windows.Controls
                     for (int index = startIndex; index < endIndex; index++)
                     {
                         // x spreads samples evenly: with 5 samples on a 100 wide grid, index 2
-                        // gets x 50. A single sample divides by zero, and equal levels make y
+                        // gets x 50. A single sample sits at x 0, and equal levels make y
                         // non-finite.
                         Point point = new Point
                         (
-                            baseWidth * (index / (double)(numberOfPoints - 1)),
+                            baseWidth * (index / (double)System.Math.Max(1, numberOfPoints - 1)),
                             baseHeight * (1.0 - (Samples[index] - MinimumLevel) / (MaximumLevel - MinimumLevel))
                         );
 
