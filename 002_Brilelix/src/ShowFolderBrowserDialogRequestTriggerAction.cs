@@ -14,7 +14,7 @@ namespace Brilelix
          // here.
          var confirmation = (ShowFolderBrowserDialogRequestConfirmation) e.Context;
 
-         var view = new FolderBrowserDialog
+         using var view = new FolderBrowserDialog
          {
             Description = confirmation.Title,
             SelectedPath = confirmation.SelectedPath,

@@ -44,7 +44,7 @@ namespace Brilelix {
 		/// abort the action they were guarding.
 		/// </summary>
 		private bool SaveData() {
-			FolderBrowserDialog dlg = new FolderBrowserDialog();
+			using FolderBrowserDialog dlg = new FolderBrowserDialog();
 			dlg.SelectedPath = Model.CurrentPath;
 			dlg.Description = "Select a folder to save \"META.IMG\" and \"SAMPLE.IMG\" in.";
 			if (dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK) return false;
@@ -125,11 +125,12 @@ namespace Brilelix {
 		private void View_Closing(object sender, CancelEventArgs e) {
 			try {
 				// The audio output is released only when the close goes ahead. If an exception
-				// escapes, Cancel stays false and the window still closes.
+				// escapes, such as a failed save, the window stays open.
 				if (CheckDataModification()) Model.IsSamplePlaybackEnabled = false;
 				else e.Cancel = true;
 			} catch (Exception ex) {
 				MessageBox.Show(ex.Message, "Error");
+				e.Cancel = true;
 			}
 		}
 		private void FileMenuNewItem_Click(object sender, RoutedEventArgs e) {
@@ -147,7 +148,7 @@ namespace Brilelix {
 		private void FileMenuOpenItem_Click(object sender, RoutedEventArgs e) {
 			try {
 				if (!CheckDataModification()) return;
-				FolderBrowserDialog dlg = new FolderBrowserDialog();
+				using FolderBrowserDialog dlg = new FolderBrowserDialog();
 				dlg.SelectedPath = Model.CurrentPath;
 				dlg.Description = "Select a folder that contains \"META.IMG\" and \"SAMPLE.IMG\".";
 				if (dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;

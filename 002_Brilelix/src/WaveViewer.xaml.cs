@@ -60,6 +60,19 @@ namespace Brilelix
 
          if (_mainWindowViewModel != null)
             _mainWindowViewModel.PropertyChanged += MainWindowViewModelOnPropertyChanged;
+
+         // The new view model's selection, or none, replaces the old one's.
+         if (_selectedSample != null)
+            _selectedSample.PropertyChanged -= SelectedSampleOnPropertyChanged;
+
+         _selectedSample = _mainWindowViewModel?.SelectedSample;
+
+         if (_selectedSample != null)
+            _selectedSample.PropertyChanged += SelectedSampleOnPropertyChanged;
+
+         AdjustScrollBar();
+         Redraw();
+         AdjustLines();
       }
 
       private void OnMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)

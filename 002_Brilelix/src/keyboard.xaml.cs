@@ -226,7 +226,7 @@ namespace Brilelix
                     switch (state)
                     {
                         case 0:
-                            this._keys[key].Background = Brushes.Ivory;
+                            this._keys[key].Background = Brushes.White;
                             break;
                         case 1:
                             this._keys[key].Background = Brushes.Salmon;

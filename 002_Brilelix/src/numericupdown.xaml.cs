@@ -151,8 +151,12 @@ namespace Brilelix
             // by the current Value, so the box can never be left blank.
             if (int.TryParse(this.ValueTextBox.Text, out val))
             {
-                // This assignment clamps the parsed number to the Minimum–Maximum range.
+                // This assignment clamps the parsed number to the Minimum–Maximum range. A clamped
+                // number that leaves Value as it was raises no callback, so the text is put back
+                // here.
                 this.Value = val;
+                if (this.Value != val)
+                    this.ValueTextBox.Text = this.Value.ToString();
             }
             else
                 this.ValueTextBox.Text = this.Value.ToString();
