@@ -648,107 +648,107 @@ internal partial class Module1
 
     internal unsafe static Bolt24* GetMultisampleList(Brilelix.Core.DataModels.MainDataModel* model)
     {
-        return adv((Brilelix.Core.DataModels.KromeSampleImage*)model);
+        return GetMultisampleList((Brilelix.Core.DataModels.KromeSampleImage*)model);
     }
 
     internal unsafe static Bale24* GetIndexList(Brilelix.Core.DataModels.MainDataModel* model)
     {
-        return adw((Brilelix.Core.DataModels.KromeSampleImage*)model);
+        return GetIndexList((Brilelix.Core.DataModels.KromeSampleImage*)model);
     }
 
     internal unsafe static Spool24* GetSampleList(Brilelix.Core.DataModels.MainDataModel* model)
     {
-        return adx((Brilelix.Core.DataModels.KromeSampleImage*)model);
+        return GetSampleList((Brilelix.Core.DataModels.KromeSampleImage*)model);
     }
 
     internal unsafe static double GetValueAt(Brilelix.Core.DataModels.MainDataModel* model, int address)
     {
-        return adz((Brilelix.Core.DataModels.KromeSampleImage*)model, address);
+        return GetValueAt((Brilelix.Core.DataModels.KromeSampleImage*)model, address);
     }
 
     internal unsafe static uint GetImageSize(Brilelix.Core.DataModels.MainDataModel* model)
     {
-        return aea((Brilelix.Core.DataModels.KromeSampleImage*)model);
+        return GetImageSize((Brilelix.Core.DataModels.KromeSampleImage*)model);
     }
 
     internal unsafe static void ClearImage(Brilelix.Core.DataModels.MainDataModel* model)
     {
-        aeb((Brilelix.Core.DataModels.KromeSampleImage*)model);
+        ClearImage((Brilelix.Core.DataModels.KromeSampleImage*)model);
     }
 
     internal unsafe static void LoadImage(Brilelix.Core.DataModels.MainDataModel* model, Bay32* path)
     {
-        aec((Brilelix.Core.DataModels.KromeSampleImage*)model, path);
+        LoadImage((Brilelix.Core.DataModels.KromeSampleImage*)model, path);
     }
 
     internal unsafe static void SaveImage(Brilelix.Core.DataModels.MainDataModel* model, Bay32* path)
     {
-        aed((Brilelix.Core.DataModels.KromeSampleImage*)model, path);
+        SaveImage((Brilelix.Core.DataModels.KromeSampleImage*)model, path);
     }
 
     internal unsafe static void ImportImage(Brilelix.Core.DataModels.MainDataModel* model, Brilelix.Core.DataModels.KromeSampleImage* kromeSampleImage, Hold32* multisampleCheckList, Hold32* sampleCheckList)
     {
-        aee((Brilelix.Core.DataModels.KromeSampleImage*)model, kromeSampleImage, multisampleCheckList, sampleCheckList);
+        ImportImage((Brilelix.Core.DataModels.KromeSampleImage*)model, kromeSampleImage, multisampleCheckList, sampleCheckList);
     }
 
     internal unsafe static void AddMultisample(Brilelix.Core.DataModels.MainDataModel* model, int multisamplePosition)
     {
-        aeg((Brilelix.Core.DataModels.KromeSampleImage*)model, multisamplePosition);
+        AddMultisample((Brilelix.Core.DataModels.KromeSampleImage*)model, multisamplePosition);
     }
 
     internal unsafe static void RemoveMultisample(Brilelix.Core.DataModels.MainDataModel* model, int multisampleId)
     {
-        aeh((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId);
+        RemoveMultisample((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId);
     }
 
     internal unsafe static void MoveMultisample(Brilelix.Core.DataModels.MainDataModel* model, int multisampleId, int multisamplePosition)
     {
-        aei((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId, multisamplePosition);
+        MoveMultisample((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId, multisamplePosition);
     }
 
     internal unsafe static void DuplicateMultisample(Brilelix.Core.DataModels.MainDataModel* model, int multisampleId, int multisamplePosition)
     {
-        aej((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId, multisamplePosition);
+        DuplicateMultisample((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId, multisamplePosition);
     }
 
     internal unsafe static void AddIndex(Brilelix.Core.DataModels.MainDataModel* model, int multisampleId, int indexPosition)
     {
-        aek((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId, indexPosition);
+        AddIndex((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId, indexPosition);
     }
 
     internal unsafe static void RemoveIndex(Brilelix.Core.DataModels.MainDataModel* model, int multisampleId, int indexId)
     {
-        ael((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId, indexId);
+        RemoveIndex((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId, indexId);
     }
 
     internal unsafe static void MoveIndex(Brilelix.Core.DataModels.MainDataModel* model, int multisampleId, int indexId, int indexPosition)
     {
-        aem((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId, indexId, indexPosition);
+        MoveIndex((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId, indexId, indexPosition);
     }
 
     internal unsafe static void UpdateMultisampleIndexes(Brilelix.Core.DataModels.MainDataModel* model, int multisampleId)
     {
-        aen((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId);
+        UpdateMultisampleIndexes((Brilelix.Core.DataModels.KromeSampleImage*)model, multisampleId);
     }
 
     internal unsafe static void RemoveSample(Brilelix.Core.DataModels.MainDataModel* model, int sampleId)
     {
-        aeo((Brilelix.Core.DataModels.KromeSampleImage*)model, sampleId);
+        RemoveSample((Brilelix.Core.DataModels.KromeSampleImage*)model, sampleId);
     }
 
     internal unsafe static void MoveSample(Brilelix.Core.DataModels.MainDataModel* model, int sampleId, int samplePosition)
     {
-        aep((Brilelix.Core.DataModels.KromeSampleImage*)model, sampleId, samplePosition);
+        MoveSample((Brilelix.Core.DataModels.KromeSampleImage*)model, sampleId, samplePosition);
     }
 
     internal unsafe static void DuplicateSample(Brilelix.Core.DataModels.MainDataModel* model, int sampleId, int samplePosition)
     {
-        aeq((Brilelix.Core.DataModels.KromeSampleImage*)model, sampleId, samplePosition);
+        DuplicateSample((Brilelix.Core.DataModels.KromeSampleImage*)model, sampleId, samplePosition);
     }
 
     internal unsafe static void RebuildImage(Brilelix.Core.DataModels.MainDataModel* model)
     {
-        aer((Brilelix.Core.DataModels.KromeSampleImage*)model);
+        RebuildImage((Brilelix.Core.DataModels.KromeSampleImage*)model);
     }
 
     /// <summary>

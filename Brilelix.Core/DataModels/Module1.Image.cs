@@ -123,23 +123,23 @@ internal partial class Module1
 
     #region The image's operations
 
-    internal unsafe static Bolt24* adv(Image* image) => &image->Multisamples;
+    internal unsafe static Bolt24* GetMultisampleList(Image* image) => &image->Multisamples;
 
-    internal unsafe static Bale24* adw(Image* image) => &image->Indices;
+    internal unsafe static Bale24* GetIndexList(Image* image) => &image->Indices;
 
-    internal unsafe static Spool24* adx(Image* image) => &image->Samples;
+    internal unsafe static Spool24* GetSampleList(Image* image) => &image->Samples;
 
     /// <summary>
     /// The word at an address as a double in -1 … 1; an address outside SAMPLE.IMG reads 0.
     /// </summary>
-    internal unsafe static double adz(Image* image, int address)
+    internal unsafe static double GetValueAt(Image* image, int address)
     {
         return 0 <= address && address < image->WordCount ? image->Words[address] / 32768.0 : 0.0;
     }
 
-    internal unsafe static uint aea(Image* image) => image->WordCount;
+    internal unsafe static uint GetImageSize(Image* image) => image->WordCount;
 
-    internal unsafe static void aeb(Image* image)
+    internal unsafe static void ClearImage(Image* image)
     {
         FreeHandles(&image->Multisamples);
         FreeHandles(&image->Indices);
@@ -151,7 +151,7 @@ internal partial class Module1
         Clear(image, sizeof(Image));
     }
 
-    internal unsafe static void aec(Image* image, Bay32* path)
+    internal unsafe static void LoadImage(Image* image, Bay32* path)
     {
         string folder = Bay32.Read(path);
         byte[] meta = ReadImageFile(folder, "META.IMG");
@@ -160,7 +160,7 @@ internal partial class Module1
         {
             throw new InvalidDataException("META.IMG is too short to hold its header.");
         }
-        aeb(image);
+        ClearImage(image);
         fixed (byte* data = meta)
         {
             image->Header = *(Image.MetaImageHeader*)data;
@@ -168,7 +168,7 @@ internal partial class Module1
                 + (long)image->Header.IndexCount * sizeof(Image.Index) + (long)image->Header.SampleCount * sizeof(Image.Sample);
             if (meta.Length < size)
             {
-                aeb(image);
+                ClearImage(image);
                 throw new InvalidDataException("META.IMG is too short: its header counts need " + size + " bytes, the file holds " + meta.Length + ".");
             }
             byte* record = data + sizeof(Image.MetaImageHeader);
@@ -187,7 +187,7 @@ internal partial class Module1
             string error = Validate(image);
             if (error != null)
             {
-                aeb(image);
+                ClearImage(image);
                 throw new InvalidDataException(error);
             }
         }
@@ -244,7 +244,7 @@ internal partial class Module1
         return null;
     }
 
-    internal unsafe static void aed(Image* image, Bay32* path)
+    internal unsafe static void SaveImage(Image* image, Bay32* path)
     {
         string folder = Bay32.Read(path);
         UpdateHeader(image);
@@ -288,7 +288,7 @@ internal partial class Module1
     /// Appends the checked multisamples and samples of another image, with their indices and
     /// words; StartIndex, SampleId and addresses are renumbered for this image.
     /// </summary>
-    internal unsafe static void aee(Image* image, Image* source, Hold32* multisampleCheckList, Hold32* sampleCheckList)
+    internal unsafe static void ImportImage(Image* image, Image* source, Hold32* multisampleCheckList, Hold32* sampleCheckList)
     {
         var sampleIds = new int[Count(&source->Samples)];
         int sampleId = Count(&image->Samples);
@@ -405,7 +405,7 @@ internal partial class Module1
         UpdateHeader(image);
     }
 
-    internal unsafe static void aeg(Image* image, int multisamplePosition)
+    internal unsafe static void AddMultisample(Image* image, int multisamplePosition)
     {
         void* handle = NewHandle(sizeof(Image.Multisample), null);
         (*(Image.Multisample**)handle)->StartIndex = (ushort)(multisamplePosition < Count(&image->Multisamples)
@@ -414,7 +414,7 @@ internal partial class Module1
         UpdateHeader(image);
     }
 
-    internal unsafe static void aeh(Image* image, int multisampleId)
+    internal unsafe static void RemoveMultisample(Image* image, int multisampleId)
     {
         Image.Multisample* multisample = MultisampleAt(image, multisampleId);
         for (int i = multisample->IndexCount - 1; 0 <= i; i--)
@@ -422,7 +422,7 @@ internal partial class Module1
             delete(Take(&image->Indices, multisample->StartIndex + i), 16);
         }
         multisample->IndexCount = 0;
-        aen(image, multisampleId);
+        UpdateMultisampleIndexes(image, multisampleId);
         delete(Take(&image->Multisamples, multisampleId), 16);
         UpdateHeader(image);
     }
@@ -430,7 +430,7 @@ internal partial class Module1
     /// <summary>
     /// Moves a multisample with its run of indices, so the runs stay in multisample order.
     /// </summary>
-    internal unsafe static void aei(Image* image, int multisampleId, int multisamplePosition)
+    internal unsafe static void MoveMultisample(Image* image, int multisampleId, int multisamplePosition)
     {
         Image.Multisample* multisample = MultisampleAt(image, multisampleId);
         int count = multisample->IndexCount;
@@ -440,7 +440,7 @@ internal partial class Module1
             run[i] = Take(&image->Indices, multisample->StartIndex + i);
         }
         multisample->IndexCount = 0;
-        aen(image, multisampleId);
+        UpdateMultisampleIndexes(image, multisampleId);
         Move(&image->Multisamples, multisampleId, multisamplePosition);
         multisample->StartIndex = (ushort)(multisamplePosition == 0 ? 0
             : MultisampleAt(image, multisamplePosition - 1)->StartIndex + MultisampleAt(image, multisamplePosition - 1)->IndexCount);
@@ -449,10 +449,10 @@ internal partial class Module1
             Insert(&image->Indices, multisample->StartIndex + i, run[i]);
         }
         multisample->IndexCount = (ushort)count;
-        aen(image, multisamplePosition);
+        UpdateMultisampleIndexes(image, multisamplePosition);
     }
 
-    internal unsafe static void aej(Image* image, int multisampleId, int multisamplePosition)
+    internal unsafe static void DuplicateMultisample(Image* image, int multisampleId, int multisamplePosition)
     {
         Image.Multisample* source = MultisampleAt(image, multisampleId);
         void* handle = NewHandle(sizeof(Image.Multisample), source);
@@ -467,11 +467,11 @@ internal partial class Module1
             Insert(&image->Indices, copy->StartIndex + i, NewHandle(sizeof(Image.Index), IndexAt(image, sourceIndex)));
         }
         Insert(&image->Multisamples, multisamplePosition, handle);
-        aen(image, multisamplePosition);
+        UpdateMultisampleIndexes(image, multisamplePosition);
         UpdateHeader(image);
     }
 
-    internal unsafe static void aek(Image* image, int multisampleId, int indexPosition)
+    internal unsafe static void AddIndex(Image* image, int multisampleId, int indexPosition)
     {
         Image.Multisample* multisample = MultisampleAt(image, multisampleId);
         void* handle = NewHandle(sizeof(Image.Index), null);
@@ -481,20 +481,20 @@ internal partial class Module1
         index->OriginalKey = 60;
         Insert(&image->Indices, multisample->StartIndex + indexPosition, handle);
         multisample->IndexCount++;
-        aen(image, multisampleId);
+        UpdateMultisampleIndexes(image, multisampleId);
         UpdateHeader(image);
     }
 
-    internal unsafe static void ael(Image* image, int multisampleId, int indexId)
+    internal unsafe static void RemoveIndex(Image* image, int multisampleId, int indexId)
     {
         Image.Multisample* multisample = MultisampleAt(image, multisampleId);
         delete(Take(&image->Indices, multisample->StartIndex + indexId), 16);
         multisample->IndexCount--;
-        aen(image, multisampleId);
+        UpdateMultisampleIndexes(image, multisampleId);
         UpdateHeader(image);
     }
 
-    internal unsafe static void aem(Image* image, int multisampleId, int indexId, int indexPosition)
+    internal unsafe static void MoveIndex(Image* image, int multisampleId, int indexId, int indexPosition)
     {
         int startIndex = MultisampleAt(image, multisampleId)->StartIndex;
         Move(&image->Indices, startIndex + indexId, startIndex + indexPosition);
@@ -503,7 +503,7 @@ internal partial class Module1
     /// <summary>
     /// The multisamples after this one start where the one before them ends.
     /// </summary>
-    internal unsafe static void aen(Image* image, int multisampleId)
+    internal unsafe static void UpdateMultisampleIndexes(Image* image, int multisampleId)
     {
         for (int i = multisampleId + 1; i < Count(&image->Multisamples); i++)
         {
@@ -512,13 +512,13 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static void aeo(Image* image, int sampleId)
+    internal unsafe static void RemoveSample(Image* image, int sampleId)
     {
         delete(Take(&image->Samples, sampleId), 16);
         RenumberSampleIds(image, id => id == sampleId ? -1 : id > sampleId ? id - 1 : id);
     }
 
-    internal unsafe static void aep(Image* image, int sampleId, int samplePosition)
+    internal unsafe static void MoveSample(Image* image, int sampleId, int samplePosition)
     {
         Move(&image->Samples, sampleId, samplePosition);
         RenumberSampleIds(image, id => id == sampleId ? samplePosition
@@ -526,7 +526,7 @@ internal partial class Module1
             : samplePosition <= id && id < sampleId ? id + 1 : id);
     }
 
-    internal unsafe static void aeq(Image* image, int sampleId, int samplePosition)
+    internal unsafe static void DuplicateSample(Image* image, int sampleId, int samplePosition)
     {
         Insert(&image->Samples, samplePosition, NewHandle(sizeof(Image.Sample), SampleAt(image, sampleId)));
         RenumberSampleIds(image, id => id >= samplePosition ? id + 1 : id);
@@ -548,7 +548,7 @@ internal partial class Module1
     /// <summary>
     /// SAMPLE.IMG keeps only the words that samples use, back to back.
     /// </summary>
-    internal unsafe static void aer(Image* image)
+    internal unsafe static void RebuildImage(Image* image)
     {
         var all = new int[Count(&image->Samples)];
         for (int i = 0; i < all.Length; i++)
@@ -587,7 +587,7 @@ internal partial class Module1
 
     #region Accessors
 
-    internal unsafe static void KromeSampleImage_Dispose(Image* image) => aeb(image);
+    internal unsafe static void KromeSampleImage_Dispose(Image* image) => ClearImage(image);
 
     internal unsafe static uint MetaImageHeader_Unknown1_Get(Image.MetaImageHeader* header) => header->Unknown1;
     internal unsafe static uint MetaImageHeader_MultisampleCount_Get(Image.MetaImageHeader* header) => header->MultisampleCount;

@@ -110,7 +110,7 @@ namespace Brilelix.Core.IO
                 var words = new short[Math.Max(0, (long)sample->EndAddress - sample->StartAddress)];
                 for (int i = 0; i < words.Length; i++)
                 {
-                    words[i] = (short)(Module1.adz(image, (int)(sample->StartAddress + i)) * 32768.0);
+                    words[i] = (short)(Module1.GetValueAt(image, (int)(sample->StartAddress + i)) * 32768.0);
                 }
                 writer.WriteSamples(words, 0, words.Length);
             }

@@ -280,7 +280,7 @@ namespace Brilelix.Core.ViewModels
 			Bay32* nativePath = Bay32.From(path);
 			try
 			{
-				Module1.aec(image, nativePath);
+				Module1.LoadImage(image, nativePath);
 			}
 			catch
 			{
