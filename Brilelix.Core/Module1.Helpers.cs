@@ -21,32 +21,10 @@ internal partial class Module1
         pointers[0] = pointers[1] = pointers[2] = null;
     }
 
-    internal unsafe static void tg(Carton24* self) => FreeVector(self);
-    internal unsafe static void te(Husk24* self) => FreeVector(self);
-    internal unsafe static void ti(Pack24* self) => FreeVector(self);
-    internal unsafe static void tk(Capsule24* self) => FreeVector(self);
-    internal unsafe static void tm(Bundle24* self) => FreeVector(self);
-    internal unsafe static void wc(Casing24* self) => FreeVector(self);
-    internal unsafe static void we(Shell24* self) => FreeVector(self);
-    internal unsafe static void wg(Sheath24* self) => FreeVector(self);
-    internal unsafe static void wi(Jacket24* self) => FreeVector(self);
-    internal unsafe static void wk(Wrap24* self) => FreeVector(self);
-    internal unsafe static void wm(Frame24* self) => FreeVector(self);
-    internal unsafe static void wo(Sleeve24* self) => FreeVector(self);
-    internal unsafe static void wq(Pail24* self) => FreeVector(self);
-    internal unsafe static void ws(Canister24* self) => FreeVector(self);
-    internal unsafe static void wu(Tin24* self) => FreeVector(self);
-    internal unsafe static void afy(Hull24* self) => FreeVector(self);
-    internal unsafe static void agb(Spool24* self) => FreeVector(self);
-    internal unsafe static void agf(Bale24* self) => FreeVector(self);
-    internal unsafe static void agi(Bolt24* self) => FreeVector(self);
-    internal unsafe static void aot(Barrel24* self) => FreeVector(self);
-    internal unsafe static void ami(ga* self) => FreeVector(self);
-
     /// <summary>
     /// Frees count × size bytes at an address.
     /// </summary>
-    internal unsafe static void qq(long address, ulong count, ulong size)
+    internal unsafe static void Deallocate(long address, ulong count, ulong size)
     {
         delete((void*)address, count * size);
     }
@@ -54,7 +32,7 @@ internal partial class Module1
     /// <summary>
     /// Reads a signed 24-bit little-endian value.
     /// </summary>
-    internal unsafe static int qr(Monaural24BitSample* source)
+    internal unsafe static int ReadInt24(Monaural24BitSample* source)
     {
         byte* bytes = (byte*)source;
         return (bytes[0] | (bytes[1] << 8) | (bytes[2] << 16)) << 8 >> 8;
@@ -63,7 +41,7 @@ internal partial class Module1
     /// <summary>
     /// Copies the range First … Last to Dest and returns the end of the copy.
     /// </summary>
-    internal unsafe static Cell16* yv(Cell16* first, Cell16* last, Cell16* dest, bq* allocator, _General_ptr_iterator_tag tag1, _Any_tag tag2)
+    internal unsafe static Cell16* CopyRange(Cell16* first, Cell16* last, Cell16* dest, bq* allocator, _General_ptr_iterator_tag tag1, _Any_tag tag2)
     {
         long size = (byte*)last - (byte*)first;
         Buffer.MemoryCopy(first, dest, size, size);

@@ -200,7 +200,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static float Sample24ToFloat(Monaural24BitSample* source)
     {
-        return qr(source) * 1.1920929E-07f;
+        return ReadInt24(source) * 1.1920929E-07f;
     }
 
     /// <summary>
@@ -222,7 +222,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Brilelix.Core.DataModels.EmphasisFilterDataModel* model)
     {
-        tg(((Carton24*)model));
+        FreeVector(model);
     }
 
     internal unsafe static Carton24* FilterChannels(Brilelix.Core.DataModels.EmphasisFilterDataModel* model)
@@ -242,12 +242,12 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Husk24* self)
     {
-        te(self);
+        FreeVector(self);
     }
 
     internal unsafe static void Destroy(Carton24* self)
     {
-        tg(self);
+        FreeVector(self);
     }
 
     internal unsafe static Gauge8* Begin(Pack24* self, Gauge8* result)
@@ -258,7 +258,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Pack24* self)
     {
-        ti(self);
+        FreeVector(self);
     }
 
     internal unsafe static Flag8* Begin(Capsule24* self, Flag8* result)
@@ -269,7 +269,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Capsule24* self)
     {
-        tk(self);
+        FreeVector(self);
     }
 
     internal unsafe static Bit8* Begin(Bundle24* self, Bit8* result)
@@ -280,7 +280,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Bundle24* self)
     {
-        tm(self);
+        FreeVector(self);
     }
 
     internal unsafe static void Destroy(bk* self)
@@ -313,7 +313,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Casing24* self)
     {
-        wc(self);
+        FreeVector(self);
     }
 
     internal unsafe static Stamp8* Begin(Shell24* self, Stamp8* result)
@@ -324,7 +324,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Shell24* self)
     {
-        we(self);
+        FreeVector(self);
     }
 
     internal unsafe static Mark8* Begin(Sheath24* self, Mark8* result)
@@ -335,7 +335,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Sheath24* self)
     {
-        wg(self);
+        FreeVector(self);
     }
 
     internal unsafe static Link8* Begin(Jacket24* self, Link8* result)
@@ -346,7 +346,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Jacket24* self)
     {
-        wi(self);
+        FreeVector(self);
     }
 
     internal unsafe static Knot8* Begin(Wrap24* self, Knot8* result)
@@ -357,7 +357,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Wrap24* self)
     {
-        wk(self);
+        FreeVector(self);
     }
 
     internal unsafe static Pointer8* Begin(Frame24* self, Pointer8* result)
@@ -368,7 +368,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Frame24* self)
     {
-        wm(self);
+        FreeVector(self);
     }
 
     internal unsafe static Hook8* Begin(Sleeve24* self, Hook8* result)
@@ -379,7 +379,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Sleeve24* self)
     {
-        wo(self);
+        FreeVector(self);
     }
 
     internal unsafe static Lamp8* Begin(Pail24* self, Lamp8* result)
@@ -390,17 +390,17 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Pail24* self)
     {
-        wq(self);
+        FreeVector(self);
     }
 
     internal unsafe static void Destroy(Canister24* self)
     {
-        ws(self);
+        FreeVector(self);
     }
 
     internal unsafe static void Destroy(Tin24* self)
     {
-        wu(self);
+        FreeVector(self);
     }
 
     internal unsafe static void Destroy(cp* self)
@@ -417,7 +417,7 @@ internal partial class Module1
 
     internal unsafe static Cell16* UninitializedCopy(Cell16* _First, Cell16* _Last, Cell16* _Dest, bq* _Al)
     {
-        return yv(_First, _Last, _Dest, _Al, default(_General_ptr_iterator_tag), default(_Any_tag));
+        return CopyRange(_First, _Last, _Dest, _Al, default(_General_ptr_iterator_tag), default(_Any_tag));
     }
 
     internal unsafe static Cursor8* Begin(Capsule24* self, Cursor8* result)
@@ -559,7 +559,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Hull24* self)
     {
-        afy(self);
+        FreeVector(self);
     }
 
     internal unsafe static Latch8* Begin(Spool24* self, Latch8* result)
@@ -570,7 +570,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Spool24* self)
     {
-        agb(self);
+        FreeVector(self);
     }
 
     internal unsafe static Ticket8* Begin(Bale24* self, Ticket8* result)
@@ -587,7 +587,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Bale24* self)
     {
-        agf(self);
+        FreeVector(self);
     }
 
     internal unsafe static Lever8* Begin(Bolt24* self, Lever8* result)
@@ -598,7 +598,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Bolt24* self)
     {
-        agi(self);
+        FreeVector(self);
     }
 
     /// <summary>
@@ -606,7 +606,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void FreeNode(er* node)
     {
-        qq(*((long*)node), 1uL, 40uL);
+        Deallocate(*((long*)node), 1uL, 40uL);
     }
 
     internal unsafe static ep* Begin(eo* self, ep* result)
@@ -773,12 +773,12 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Locker64* self)
     {
-        ami((ga*)self);
+        FreeVector(self);
     }
 
     internal unsafe static void Destroy(ga* self)
     {
-        ami(self);
+        FreeVector(self);
     }
 
     internal unsafe static Rotor8* Begin(Reel24* self, Rotor8* result)
@@ -789,12 +789,12 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Hold32* self)
     {
-        aot((Barrel24*)self);
+        FreeVector(self);
     }
 
     internal unsafe static void Destroy(gw* self)
     {
-        aot((Barrel24*)self);
+        FreeVector(self);
     }
 
     internal unsafe static Valve8* Begin(Barrel24* self, Valve8* result)
@@ -805,7 +805,7 @@ internal partial class Module1
 
     internal unsafe static void Destroy(Barrel24* self)
     {
-        aot(self);
+        FreeVector(self);
     }
 
     /// <summary>
