@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using CrtImplementationDetails;
 
 /// <summary>
 /// The module's startup state and the steps its load and unload sequences call.
@@ -12,69 +13,69 @@ internal partial class Module1
 
     internal static __scrt_native_startup_state __scrt_current_native_startup_state;
 
-    // pn: the module is initialized; pp: the default domain is initialized; pq: exit
-    // registrations; ps: native startup ran here; pv: this domain is initialized.
-    internal static bool pn, pp, ps, pv;
+    // NativeStartedHere: native startup ran in this module.
+    internal static bool ModuleInitialized, DefaultDomainInitialized, NativeStartedHere, DomainInitialized;
 
-    internal static int pq;
+    // The loads that registered for the exit sequence and have not left it yet.
+    internal static int LoadRegistrationCount;
 
     // The process exit list: encoded begin, its capacity, and the end.
-    internal unsafe static delegate*<void>* qh;
+    internal unsafe static delegate*<void>* __onexitbegin_m;
 
-    internal static ulong qi;
+    internal static ulong __exit_list_size;
 
-    internal unsafe static delegate*<void>* ql;
+    internal unsafe static delegate*<void>* __onexitend_m;
 
     /// <summary>
     /// The validation check; on until the user enables the unknown fields.
     /// </summary>
-    internal static bool mf = true;
+    internal static bool ValidationCheckEnabled = true;
 
-    internal static bool ape()
+    internal static bool IsDefaultDomain()
     {
         return AppDomain.CurrentDomain.IsDefaultAppDomain();
     }
 
-    internal static bool apf()
+    internal static bool IsOtherDomain()
     {
-        return !ape();
+        return !IsDefaultDomain();
     }
 
-    internal static void api()
+    internal static void InitializeDefaultDomainCore()
     {
-        pp = true;
+        DefaultDomainInitialized = true;
     }
 
     /// <summary>
     /// The load sequence: the default domain where it still needs it, then the unload events.
     /// </summary>
-    internal unsafe static void apw(b.LanguageSupport* support)
+    internal unsafe static void RunLoadSequence(LanguageSupport* support)
     {
         if (NeedsInitialization())
         {
             InitializeDefaultDomain(support);
         }
-        pv = true;
+        DomainInitialized = true;
         RegisterUnloadEvents(support);
-        pn = true;
+        ModuleInitialized = true;
     }
 
-    internal static void apz()
+    internal static void UninitializeModule()
     {
-        pn = false;
+        ModuleInitialized = false;
     }
 
-    internal unsafe static void aqm(object value)
+    internal unsafe static void AllocateManagedState(object value)
     {
         ManagedStateHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
     }
 
-    internal unsafe static object aqn()
+    internal unsafe static object GetManagedStateTarget()
     {
         return ManagedStateHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(ManagedStateHandle)).Target;
     }
 
-    internal unsafe static void aqo()
+    internal unsafe static void FreeManagedState()
     {
         if (ManagedStateHandle != null)
         {
@@ -85,7 +86,7 @@ internal partial class Module1
 
     internal unsafe static void _exit_callback()
     {
-        RunExitList(ref qh, ref ql);
+        RunExitList(ref __onexitbegin_m, ref __onexitend_m);
     }
 
     internal unsafe static void _app_exit_callback()
@@ -112,7 +113,7 @@ internal partial class Module1
     }
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
     internal enum Progress { NotStarted, Started, Finished }
 

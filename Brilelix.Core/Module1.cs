@@ -5,6 +5,7 @@ using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
+using CrtImplementationDetails;
 using LandeTor.Audio;
 using LandeTor.Mathematics;
 using Native;
@@ -16,10 +17,10 @@ internal partial class Module1
     internal static int AppExitInProgress;
 
     [FixedAddressValueType]
-    internal static b.Progress DomainProgress;
+    internal static Progress DomainProgress;
 
     [FixedAddressValueType]
-    internal static b.Progress ModuleProgress;
+    internal static Progress ModuleProgress;
 
     [FixedAddressValueType]
     internal static int ExitRegistrationCount;
@@ -28,10 +29,10 @@ internal partial class Module1
     internal static bool NativeStartupPending;
 
     [FixedAddressValueType]
-    internal static b.Progress ThreadProgress;
+    internal static Progress ThreadProgress;
 
     [FixedAddressValueType]
-    internal static b.Progress ProcessProgress;
+    internal static Progress ProcessProgress;
 
     [FixedAddressValueType]
     internal unsafe static delegate*<void>* __onexitend_app_domain;
@@ -472,7 +473,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsValidationCheckEnabled()
     {
-        return mf;
+        return ValidationCheckEnabled;
     }
 
     /// <summary>
@@ -482,11 +483,11 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool SetValidationCheckEnabled([MarshalAs(UnmanagedType.U1)] bool isValidationCheckEnabled)
     {
-        if (mf == isValidationCheckEnabled)
+        if (ValidationCheckEnabled == isValidationCheckEnabled)
         {
             return false;
         }
-        mf = isValidationCheckEnabled;
+        ValidationCheckEnabled = isValidationCheckEnabled;
         return true;
     }
 
@@ -814,22 +815,22 @@ internal partial class Module1
     /// </summary>
     internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
     {
-        throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+        throw new ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage)
     {
-        throw new b.ModuleLoadException(errorMessage);
+        throw new ModuleLoadException(errorMessage);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage, Exception innerException)
     {
-        throw new b.ModuleLoadException(errorMessage, innerException);
+        throw new ModuleLoadException(errorMessage, innerException);
     }
 
     internal static void RegisterModuleUninitializer(EventHandler handler)
     {
-        b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+        ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
     }
 
     /// <summary>
@@ -866,7 +867,7 @@ internal partial class Module1
         int result;
         // Initialization is needed when one condition still lacks its completion flag, or when the
         // other one holds while native startup has never run.
-        if ((ape() && !pp) || (apf() && !pv && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized))
+        if ((IsDefaultDomain() && !DefaultDomainInitialized) || (IsOtherDomain() && !DomainInitialized && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized))
         {
             result = 1;
         }
@@ -880,7 +881,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsInitialized()
     {
-        return pn;
+        return ModuleInitialized;
     }
 
     internal static void ResetExitRegistrationCount()
@@ -900,36 +901,36 @@ internal partial class Module1
 
     internal static void ResetThreadProgress()
     {
-        ThreadProgress = (b.Progress)0;
+        ThreadProgress = Progress.NotStarted;
     }
 
     internal static void ResetDomainProgress()
     {
-        DomainProgress = (b.Progress)0;
+        DomainProgress = Progress.NotStarted;
     }
 
     internal static void ResetProcessProgress()
     {
-        ProcessProgress = (b.Progress)0;
+        ProcessProgress = Progress.NotStarted;
     }
 
     internal static void ResetModuleProgress()
     {
-        ModuleProgress = (b.Progress)0;
+        ModuleProgress = Progress.NotStarted;
     }
 
     [SecuritySafeCritical]
-    internal unsafe static void InitializeDefaultDomain(b.LanguageSupport* support)
+    internal unsafe static void InitializeDefaultDomain(LanguageSupport* support)
     {
-        // Sets the failure text for this stage before the work starts, so a throw from api reports
-        // the default-domain step.
+        // Sets the failure text for this stage before the work starts, so a throw from
+        // InitializeDefaultDomainCore reports the default-domain step.
         SetHandleText((gz*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        api();
+        InitializeDefaultDomainCore();
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static void RegisterUnloadEvents(b.LanguageSupport* support)
+    internal unsafe static void RegisterUnloadEvents(LanguageSupport* support)
     {
         // Same pattern for the unload registration. Once it succeeds, OnDomainUnload runs on
         // domain unload.
@@ -944,22 +945,22 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// The order matters. Exit callbacks run first, then the native runtime is shut down only if ps
-    /// records that it was started here. The startup state is then reset so a later load
-    /// initializes it again.
+    /// The order matters. Exit callbacks run first, then the native runtime is shut down only if
+    /// NativeStartedHere records that it was started here. The startup state is then reset so a
+    /// later load initializes it again.
     /// </summary>
     [SecurityCritical]
     internal unsafe static int DomainUnloadCallback(void* cookie)
     {
         _exit_callback();
-        pp = false;
-        if (ps)
+        DefaultDomainInitialized = false;
+        if (NativeStartedHere)
         {
             _cexit();
             __scrt_current_native_startup_state = __scrt_native_startup_state.uninitialized;
-            ps = false;
+            NativeStartedHere = false;
         }
-        pv = false;
+        DomainInitialized = false;
         return 0;
     }
 
@@ -976,33 +977,33 @@ internal partial class Module1
         // unload events see 1 and return.
         if (ExitRegistrationCount != 0 && Interlocked.Exchange(ref AppExitInProgress, 1) == 0)
         {
-            // The decrement result is taken before the callbacks run. This way apz depends on this
-            // registration being the last, not on what the callbacks change.
-            bool flag = Interlocked.Decrement(ref pq) == 0;
+            // The decrement result is taken before the callbacks run. This way UninitializeModule
+            // depends on this registration being the last, not on what the callbacks change.
+            bool flag = Interlocked.Decrement(ref LoadRegistrationCount) == 0;
             RunAppExitCallbacks();
             if (flag)
             {
-                apz();
+                UninitializeModule();
             }
         }
     }
 
     /// <summary>
     /// Undoes the exit registration made by InitializeLanguageSupport and runs the app-exit
-    /// callbacks. Only the registration that brings the count to zero also runs apz.
+    /// callbacks. Only the registration that brings the count to zero also runs UninitializeModule.
     /// </summary>
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static void CleanupAfterFailure(b.LanguageSupport* support, Exception innerException)
+    internal unsafe static void CleanupAfterFailure(LanguageSupport* support, Exception innerException)
     {
         try
         {
-            bool isLast = (byte)((Interlocked.Decrement(ref pq) == 0) ? 1 : 0) != 0;
+            bool isLast = (byte)((Interlocked.Decrement(ref LoadRegistrationCount) == 0) ? 1 : 0) != 0;
             RunAppExitCallbacks();
             if (isLast)
             {
-                apz();
+                UninitializeModule();
             }
         }
         catch (Exception nestedException)
@@ -1020,14 +1021,14 @@ internal partial class Module1
     /// it.
     /// </summary>
     [SecurityCritical]
-    internal unsafe static b.LanguageSupport* LanguageSupportConstruct(b.LanguageSupport* support)
+    internal unsafe static LanguageSupport* LanguageSupportConstruct(LanguageSupport* support)
     {
         AllocateHandle((gz*)support);
         return support;
     }
 
     [SecurityCritical]
-    internal unsafe static void LanguageSupportDestroy(b.LanguageSupport* support)
+    internal unsafe static void LanguageSupportDestroy(LanguageSupport* support)
     {
         FreeHandle((gz*)support);
     }
@@ -1040,7 +1041,7 @@ internal partial class Module1
     [SecurityCritical]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
-    internal unsafe static void InitializeLanguageSupport(b.LanguageSupport* support)
+    internal unsafe static void InitializeLanguageSupport(LanguageSupport* support)
     {
         bool registered = false;
         RuntimeHelpers.PrepareConstrainedRegions();
@@ -1056,10 +1057,10 @@ internal partial class Module1
             }
             finally
             {
-                Interlocked.Increment(ref pq);
+                Interlocked.Increment(ref LoadRegistrationCount);
                 registered = true;
             }
-            apw(support);
+            RunLoadSequence(support);
         }
         catch (Exception exception)
         {
@@ -1151,10 +1152,10 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal unsafe static void SetManagedState(object value)
     {
-        // The cached handle is cleared before aqm stores the new object, so the stale handle is
-        // never read back.
+        // The cached handle is cleared before AllocateManagedState stores the new object, so the
+        // stale handle is never read back.
         ManagedStateHandle = (void*)0L;
-        aqm(value);
+        AllocateManagedState(value);
     }
 
     [SecurityCritical]
@@ -1163,7 +1164,7 @@ internal partial class Module1
     internal static bool HasManagedState()
     {
         int result;
-        if (aqn() == null)
+        if (GetManagedStateTarget() == null)
         {
             result = 0;
         }
@@ -1191,8 +1192,8 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// When the count returns to zero, aqo runs. A release without a matching acquire drives the
-    /// count negative, so aqo is never reached again.
+    /// When the count returns to zero, FreeManagedState runs. A release without a matching acquire
+    /// drives the count negative, so FreeManagedState is never reached again.
     /// </summary>
     [SecurityCritical]
     [DebuggerStepThrough]
@@ -1201,7 +1202,7 @@ internal partial class Module1
         ManagedStateRefCount--;
         if (ManagedStateRefCount == 0)
         {
-            aqo();
+            FreeManagedState();
         }
     }
 
@@ -1235,9 +1236,9 @@ internal partial class Module1
         if (EnterManagedState() == flag)
         {
             IntPtr intPtr = Marshal.AllocHGlobal(256);
-            qh = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
-            ql = qh;
-            qi = 32uL;
+            __onexitbegin_m = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32uL;
             num = 1;
         }
         // Returns 0 when managed state could not be entered. In that case the list fields are left
@@ -1267,7 +1268,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static ModuleHandle GetThisModuleHandle()
     {
-        return typeof(b.ThisModule).Module.ModuleHandle;
+        return typeof(ThisModule).Module.ModuleHandle;
     }
 
     [DebuggerStepThrough]
