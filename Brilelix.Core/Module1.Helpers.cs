@@ -41,10 +41,10 @@ internal partial class Module1
     /// <summary>
     /// Copies the range First … Last to Dest and returns the end of the copy.
     /// </summary>
-    internal unsafe static Cell16* CopyRange(Cell16* first, Cell16* last, Cell16* dest, bq* allocator, _General_ptr_iterator_tag tag1, _Any_tag tag2)
+    internal unsafe static SampleHandle* CopyRange(SampleHandle* first, SampleHandle* last, SampleHandle* dest, allocator* allocator, _General_ptr_iterator_tag tag1, _Any_tag tag2)
     {
         long size = (byte*)last - (byte*)first;
         Buffer.MemoryCopy(first, dest, size, size);
-        return (Cell16*)((byte*)dest + size);
+        return (SampleHandle*)((byte*)dest + size);
     }
 }

@@ -216,9 +216,9 @@ internal partial class Module1
     {
     }
 
-    internal unsafe static Bay32* ChannelText(Brilelix.Core.DataModels.EmphasisFilterDataModel.Channel* channel)
+    internal unsafe static WideString* ChannelText(Brilelix.Core.DataModels.EmphasisFilterDataModel.Channel* channel)
     {
-        return (Bay32*)channel;
+        return (WideString*)channel;
     }
 
     internal unsafe static void Destroy(Brilelix.Core.DataModels.EmphasisFilterDataModel* model)
@@ -226,9 +226,9 @@ internal partial class Module1
         FreeVector(model);
     }
 
-    internal unsafe static Carton24* FilterChannels(Brilelix.Core.DataModels.EmphasisFilterDataModel* model)
+    internal unsafe static ChannelList* FilterChannels(Brilelix.Core.DataModels.EmphasisFilterDataModel* model)
     {
-        return (Carton24*)model;
+        return (ChannelList*)model;
     }
 
     /// <summary>
@@ -246,7 +246,7 @@ internal partial class Module1
         FreeVector(self);
     }
 
-    internal unsafe static void Destroy(Carton24* self)
+    internal unsafe static void Destroy(ChannelList* self)
     {
         FreeVector(self);
     }
@@ -416,7 +416,7 @@ internal partial class Module1
         return *source;
     }
 
-    internal unsafe static Cell16* UninitializedCopy(Cell16* _First, Cell16* _Last, Cell16* _Dest, bq* _Al)
+    internal unsafe static SampleHandle* UninitializedCopy(SampleHandle* _First, SampleHandle* _Last, SampleHandle* _Dest, allocator* _Al)
     {
         return CopyRange(_First, _Last, _Dest, _Al, default(_General_ptr_iterator_tag), default(_Any_tag));
     }
@@ -427,13 +427,13 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static Beacon8* Begin(Spool24* self, Beacon8* result)
+    internal unsafe static Beacon8* Begin(SampleList* self, Beacon8* result)
     {
         *((long*)result) = *((long*)self);
         return result;
     }
 
-    internal unsafe static Anchor8* Begin(Bolt24* self, Anchor8* result)
+    internal unsafe static Anchor8* Begin(MultisampleList* self, Anchor8* result)
     {
         *((long*)result) = *((long*)self);
         return result;
@@ -563,41 +563,41 @@ internal partial class Module1
         FreeVector(self);
     }
 
-    internal unsafe static Latch8* Begin(Spool24* self, Latch8* result)
+    internal unsafe static Latch8* Begin(SampleList* self, Latch8* result)
     {
         *((long*)result) = *((long*)self);
         return result;
     }
 
-    internal unsafe static void Destroy(Spool24* self)
+    internal unsafe static void Destroy(SampleList* self)
     {
         FreeVector(self);
     }
 
-    internal unsafe static Ticket8* Begin(Bale24* self, Ticket8* result)
+    internal unsafe static Ticket8* Begin(IndexList* self, Ticket8* result)
     {
         *((long*)result) = *((long*)self);
         return result;
     }
 
-    internal unsafe static Node8* Begin(Bale24* self, Node8* result)
+    internal unsafe static Node8* Begin(IndexList* self, Node8* result)
     {
         *((long*)result) = *((long*)self);
         return result;
     }
 
-    internal unsafe static void Destroy(Bale24* self)
+    internal unsafe static void Destroy(IndexList* self)
     {
         FreeVector(self);
     }
 
-    internal unsafe static Lever8* Begin(Bolt24* self, Lever8* result)
+    internal unsafe static Lever8* Begin(MultisampleList* self, Lever8* result)
     {
         *((long*)result) = *((long*)self);
         return result;
     }
 
-    internal unsafe static void Destroy(Bolt24* self)
+    internal unsafe static void Destroy(MultisampleList* self)
     {
         FreeVector(self);
     }
@@ -647,17 +647,17 @@ internal partial class Module1
         return GetMetaImageHeader((Brilelix.Core.DataModels.KromeSampleImage*)model);
     }
 
-    internal unsafe static Bolt24* GetMultisampleList(Brilelix.Core.DataModels.MainDataModel* model)
+    internal unsafe static MultisampleList* GetMultisampleList(Brilelix.Core.DataModels.MainDataModel* model)
     {
         return GetMultisampleList((Brilelix.Core.DataModels.KromeSampleImage*)model);
     }
 
-    internal unsafe static Bale24* GetIndexList(Brilelix.Core.DataModels.MainDataModel* model)
+    internal unsafe static IndexList* GetIndexList(Brilelix.Core.DataModels.MainDataModel* model)
     {
         return GetIndexList((Brilelix.Core.DataModels.KromeSampleImage*)model);
     }
 
-    internal unsafe static Spool24* GetSampleList(Brilelix.Core.DataModels.MainDataModel* model)
+    internal unsafe static SampleList* GetSampleList(Brilelix.Core.DataModels.MainDataModel* model)
     {
         return GetSampleList((Brilelix.Core.DataModels.KromeSampleImage*)model);
     }
@@ -677,17 +677,17 @@ internal partial class Module1
         ClearImage((Brilelix.Core.DataModels.KromeSampleImage*)model);
     }
 
-    internal unsafe static void LoadImage(Brilelix.Core.DataModels.MainDataModel* model, Bay32* path)
+    internal unsafe static void LoadImage(Brilelix.Core.DataModels.MainDataModel* model, WideString* path)
     {
         LoadImage((Brilelix.Core.DataModels.KromeSampleImage*)model, path);
     }
 
-    internal unsafe static void SaveImage(Brilelix.Core.DataModels.MainDataModel* model, Bay32* path)
+    internal unsafe static void SaveImage(Brilelix.Core.DataModels.MainDataModel* model, WideString* path)
     {
         SaveImage((Brilelix.Core.DataModels.KromeSampleImage*)model, path);
     }
 
-    internal unsafe static void ImportImage(Brilelix.Core.DataModels.MainDataModel* model, Brilelix.Core.DataModels.KromeSampleImage* kromeSampleImage, Hold32* multisampleCheckList, Hold32* sampleCheckList)
+    internal unsafe static void ImportImage(Brilelix.Core.DataModels.MainDataModel* model, Brilelix.Core.DataModels.KromeSampleImage* kromeSampleImage, CheckList* multisampleCheckList, CheckList* sampleCheckList)
     {
         ImportImage((Brilelix.Core.DataModels.KromeSampleImage*)model, kromeSampleImage, multisampleCheckList, sampleCheckList);
     }
@@ -788,7 +788,7 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static void Destroy(Hold32* self)
+    internal unsafe static void Destroy(CheckList* self)
     {
         FreeVector(self);
     }
@@ -924,7 +924,7 @@ internal partial class Module1
     {
         // Sets the failure text for this stage before the work starts, so a throw from
         // InitializeDefaultDomainCore reports the default-domain step.
-        SetHandleText((gz*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        SetHandleText((TextHandle*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         InitializeDefaultDomainCore();
     }
 
@@ -934,7 +934,7 @@ internal partial class Module1
     {
         // Same pattern for the unload registration. Once it succeeds, OnDomainUnload runs on
         // domain unload.
-        SetHandleText((gz*)support, "The C++ module failed to load during registration for the unload events.\n");
+        SetHandleText((TextHandle*)support, "The C++ module failed to load during registration for the unload events.\n");
         RegisterModuleUninitializer(OnDomainUnload);
     }
 
@@ -1023,14 +1023,14 @@ internal partial class Module1
     [SecurityCritical]
     internal unsafe static LanguageSupport* LanguageSupportConstruct(LanguageSupport* support)
     {
-        AllocateHandle((gz*)support);
+        AllocateHandle((TextHandle*)support);
         return support;
     }
 
     [SecurityCritical]
     internal unsafe static void LanguageSupportDestroy(LanguageSupport* support)
     {
-        FreeHandle((gz*)support);
+        FreeHandle((TextHandle*)support);
     }
 
     /// <summary>
@@ -1049,7 +1049,7 @@ internal partial class Module1
         {
             // Each stage stores its own failure text in the handle before it starts. The catch
             // blocks then report the stage that actually failed.
-            SetHandleText((gz*)support, "The C++ module failed to load.\n");
+            SetHandleText((TextHandle*)support, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
@@ -1072,7 +1072,7 @@ internal partial class Module1
             }
             // This throws unconditionally. When cleanup itself fails, CleanupAfterFailure has
             // already thrown the nested form, and this line is not reached.
-            ThrowModuleLoadException(GetHandleText((gz*)support), exception);
+            ThrowModuleLoadException(GetHandleText((TextHandle*)support), exception);
         }
         catch
         {
@@ -1080,7 +1080,7 @@ internal partial class Module1
             {
                 CleanupAfterFailure(support, null);
             }
-            ThrowModuleLoadException(GetHandleText((gz*)support), (Exception)null);
+            ThrowModuleLoadException(GetHandleText((TextHandle*)support), (Exception)null);
         }
     }
 
@@ -1089,7 +1089,7 @@ internal partial class Module1
     /// after FreeHandle fails, because the stored value is then zero.
     /// </summary>
     [SecuritySafeCritical]
-    internal unsafe static string GetHandleText(gz* handle)
+    internal unsafe static string GetHandleText(TextHandle* handle)
     {
         IntPtr value = new IntPtr(*((long*)handle));
         GCHandle gCHandle = GCHandle.FromIntPtr(value);
@@ -1098,7 +1098,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal unsafe static gz* SetHandleText(gz* handle, string text)
+    internal unsafe static TextHandle* SetHandleText(TextHandle* handle, string text)
     {
         IntPtr value = new IntPtr(*((long*)handle));
         GCHandle gCHandle = GCHandle.FromIntPtr(value);
@@ -1111,7 +1111,7 @@ internal partial class Module1
     /// </summary>
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static void FreeHandle(gz* handle)
+    internal unsafe static void FreeHandle(TextHandle* handle)
     {
         IntPtr value = new IntPtr(*((long*)handle));
         GCHandle gCHandle = GCHandle.FromIntPtr(value);
@@ -1125,7 +1125,7 @@ internal partial class Module1
     /// </summary>
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal unsafe static gz* AllocateHandle(gz* handle)
+    internal unsafe static TextHandle* AllocateHandle(TextHandle* handle)
     {
         IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
         *((long*)handle) = (long)intPtr;

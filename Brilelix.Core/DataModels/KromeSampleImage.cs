@@ -13,9 +13,9 @@ namespace Brilelix.Core.DataModels
     public unsafe struct KromeSampleImage
     {
         [FieldOffset(0)] internal MetaImageHeader Header;
-        [FieldOffset(32)] internal Bolt24 Multisamples;
-        [FieldOffset(56)] internal Bale24 Indices;
-        [FieldOffset(80)] internal Spool24 Samples;
+        [FieldOffset(32)] internal MultisampleList Multisamples;
+        [FieldOffset(56)] internal IndexList Indices;
+        [FieldOffset(80)] internal SampleList Samples;
         [FieldOffset(104)] internal short* Words;
         [FieldOffset(112)] internal uint WordCount;
 
@@ -88,6 +88,6 @@ namespace Brilelix.Core.DataModels
 
         [StructLayout(LayoutKind.Sequential, Size = 32)]
         [NativeCppClass]
-        internal struct Channel { public Bay32 Text; }
+        internal struct Channel { public WideString Text; }
     }
 }

@@ -123,11 +123,11 @@ internal partial class Module1
 
     #region The image's operations
 
-    internal unsafe static Bolt24* GetMultisampleList(Image* image) => &image->Multisamples;
+    internal unsafe static MultisampleList* GetMultisampleList(Image* image) => &image->Multisamples;
 
-    internal unsafe static Bale24* GetIndexList(Image* image) => &image->Indices;
+    internal unsafe static IndexList* GetIndexList(Image* image) => &image->Indices;
 
-    internal unsafe static Spool24* GetSampleList(Image* image) => &image->Samples;
+    internal unsafe static SampleList* GetSampleList(Image* image) => &image->Samples;
 
     /// <summary>
     /// The word at an address as a double in -1 … 1; an address outside SAMPLE.IMG reads 0.
@@ -151,9 +151,9 @@ internal partial class Module1
         Clear(image, sizeof(Image));
     }
 
-    internal unsafe static void LoadImage(Image* image, Bay32* path)
+    internal unsafe static void LoadImage(Image* image, WideString* path)
     {
-        string folder = Bay32.Read(path);
+        string folder = WideString.Read(path);
         byte[] meta = ReadImageFile(folder, "META.IMG");
         byte[] words = ReadImageFile(folder, "SAMPLE.IMG");
         if (meta.Length < sizeof(Image.MetaImageHeader))
@@ -244,9 +244,9 @@ internal partial class Module1
         return null;
     }
 
-    internal unsafe static void SaveImage(Image* image, Bay32* path)
+    internal unsafe static void SaveImage(Image* image, WideString* path)
     {
-        string folder = Bay32.Read(path);
+        string folder = WideString.Read(path);
         UpdateHeader(image);
         using (var meta = new BinaryWriter(File.Create(Path.Combine(folder, "META.IMG"))))
         {
@@ -288,7 +288,7 @@ internal partial class Module1
     /// Appends the checked multisamples and samples of another image, with their indices and
     /// words; StartIndex, SampleId and addresses are renumbered for this image.
     /// </summary>
-    internal unsafe static void ImportImage(Image* image, Image* source, Hold32* multisampleCheckList, Hold32* sampleCheckList)
+    internal unsafe static void ImportImage(Image* image, Image* source, CheckList* multisampleCheckList, CheckList* sampleCheckList)
     {
         var sampleIds = new int[Count(&source->Samples)];
         int sampleId = Count(&image->Samples);

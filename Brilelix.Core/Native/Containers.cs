@@ -10,14 +10,14 @@ namespace Native
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 32)]
     [NativeCppClass]
-    internal unsafe struct Bay32
+    internal unsafe struct WideString
     {
         public char* Chars;
         public long Length;
 
-        internal static Bay32* From(string text)
+        internal static WideString* From(string text)
         {
-            Bay32* result = (Bay32*)Module1.@new(32);
+            WideString* result = (WideString*)Module1.@new(32);
             result->Length = text.Length;
             result->Chars = (char*)Module1.@new((ulong)(2 * text.Length + 2));
             fixed (char* source = text)
@@ -27,12 +27,12 @@ namespace Native
             return result;
         }
 
-        internal static string Read(Bay32* text)
+        internal static string Read(WideString* text)
         {
             return new string(text->Chars, 0, (int)text->Length);
         }
 
-        internal static void Delete(Bay32* text)
+        internal static void Delete(WideString* text)
         {
             Module1.delete(text->Chars);
             Module1.delete(text, 32);
@@ -44,35 +44,35 @@ namespace Native
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 16)]
     [NativeCppClass]
-    internal unsafe struct Pod16 { public KromeSampleImage.Multisample* Record; }
+    internal unsafe struct MultisampleHandle { public KromeSampleImage.Multisample* Record; }
 
     [StructLayout(LayoutKind.Sequential, Size = 16)]
     [NativeCppClass]
-    internal unsafe struct Cask16 { public KromeSampleImage.Index* Record; }
+    internal unsafe struct IndexHandle { public KromeSampleImage.Index* Record; }
 
     [StructLayout(LayoutKind.Sequential, Size = 16)]
     [NativeCppClass]
-    internal unsafe struct Cell16 { public KromeSampleImage.Sample* Record; }
+    internal unsafe struct SampleHandle { public KromeSampleImage.Sample* Record; }
 
     /// <summary>
     /// Vectors of handle pointers: First … Last hold the items, End closes the storage.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal unsafe struct Bolt24 { public Pod16** First; public Pod16** Last; public Pod16** End; }
+    internal unsafe struct MultisampleList { public MultisampleHandle** First; public MultisampleHandle** Last; public MultisampleHandle** End; }
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal unsafe struct Bale24 { public Cask16** First; public Cask16** Last; public Cask16** End; }
+    internal unsafe struct IndexList { public IndexHandle** First; public IndexHandle** Last; public IndexHandle** End; }
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal unsafe struct Spool24 { public Cell16** First; public Cell16** Last; public Cell16** End; }
+    internal unsafe struct SampleList { public SampleHandle** First; public SampleHandle** Last; public SampleHandle** End; }
 
     /// <summary>
     /// A check list: one flag an item.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 32)]
     [NativeCppClass]
-    internal unsafe struct Hold32 { public bool* First; public bool* Last; public bool* End; }
+    internal unsafe struct CheckList { public bool* First; public bool* Last; public bool* End; }
 }

@@ -6,7 +6,7 @@ namespace Native
     // Opaque mirrors of native types that the module's signatures name; no job reads their fields.
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal struct Carton24 { }
+    internal struct ChannelList { }
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
     internal struct Husk24 { }
@@ -135,7 +135,7 @@ namespace Native
     internal struct Valve8 { }
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     [NativeCppClass]
-    internal struct gz { }
+    internal struct TextHandle { }
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
     internal struct gw { }
@@ -166,9 +166,6 @@ namespace Native
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     [NativeCppClass]
     internal struct cp { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)]
-    [NativeCppClass]
-    internal struct bq { }
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     [NativeCppClass]
     internal struct bk { }

@@ -26,7 +26,7 @@ namespace Brilelix.Core.ViewModels
             _endAddress = Math.Max(sample.StartAddress, sample.EndAddress);
             _emphasisFilterDataModel = (EmphasisFilterDataModel*)Module1.@new(24);
             var channel = (EmphasisFilterDataModel.Channel*)Module1.@new(32);
-            Bay32* text = Bay32.From(sample.Name + ": " + (_endAddress - _startAddress) + " words from " + _startAddress);
+            WideString* text = WideString.From(sample.Name + ": " + (_endAddress - _startAddress) + " words from " + _startAddress);
             channel->Text = *text;
             Module1.delete(text, 32);
             _emphasisFilterDataModel->First = channel;
@@ -34,7 +34,7 @@ namespace Brilelix.Core.ViewModels
             var channelTexts = new List<string>();
             for (EmphasisFilterDataModel.Channel* item = channel; item < _emphasisFilterDataModel->Last; item++)
             {
-                channelTexts.Add(Bay32.Read(Module1.ChannelText(item)));
+                channelTexts.Add(WideString.Read(Module1.ChannelText(item)));
             }
             ChannelTexts = channelTexts;
         }

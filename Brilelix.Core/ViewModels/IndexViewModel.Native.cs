@@ -6,7 +6,7 @@ namespace Brilelix.Core.ViewModels
 {
     public partial class IndexViewModel
     {
-        internal unsafe IndexViewModel(Cask16* index, MainWindowViewModel mainWindowViewModel, MultisampleViewModel multisampleViewModel)
+        internal unsafe IndexViewModel(IndexHandle* index, MainWindowViewModel mainWindowViewModel, MultisampleViewModel multisampleViewModel)
         {
             _index = index;
             _mainWindowViewModel = mainWindowViewModel;

@@ -12,7 +12,7 @@ namespace Brilelix.Core.ViewModels
         /// This is a handle, not the record itself. The Index property dereferences it on every
         /// read, so the getters follow whatever record it currently points to.
         /// </summary>
-        private unsafe Cask16* _index;
+        private unsafe IndexHandle* _index;
         private MainWindowViewModel _mainWindowViewModel;
         private MultisampleViewModel _multisampleViewModel;
 

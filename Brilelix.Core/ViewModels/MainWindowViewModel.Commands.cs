@@ -75,14 +75,14 @@ namespace Brilelix.Core.ViewModels
 		public unsafe void Load(String path)
 		{
 			RemoveViewModels();
-			Bay32* nativePath = Bay32.From(path);
+			WideString* nativePath = WideString.From(path);
 			try
 			{
 				Module1.LoadImage(MainDataModel, nativePath);
 			}
 			finally
 			{
-				Bay32.Delete(nativePath);
+				WideString.Delete(nativePath);
 				OnImageReplaced(path);
 			}
 		}
@@ -93,14 +93,14 @@ namespace Brilelix.Core.ViewModels
 		public unsafe void Save(String path)
 		{
 			OptimizeSamples();
-			Bay32* nativePath = Bay32.From(path);
+			WideString* nativePath = WideString.From(path);
 			try
 			{
 				Module1.SaveImage(MainDataModel, nativePath);
 			}
 			finally
 			{
-				Bay32.Delete(nativePath);
+				WideString.Delete(nativePath);
 			}
 			CurrentPath = path;
 			IsModified = false;
@@ -112,8 +112,8 @@ namespace Brilelix.Core.ViewModels
 		public unsafe void AddSample(String path)
 		{
 			WaveFile.Import(MainDataModel, path);
-			Spool24* sampleList = Module1.GetSampleList(MainDataModel);
-			Samples.Add(new SampleViewModel((Cell16*)Module1.At(sampleList, Module1.Count(sampleList) - 1), this));
+			SampleList* sampleList = Module1.GetSampleList(MainDataModel);
+			Samples.Add(new SampleViewModel((SampleHandle*)Module1.At(sampleList, Module1.Count(sampleList) - 1), this));
 			SelectedSample = Samples[Samples.Count - 1];
 			OnSampleDataChanged();
 		}
@@ -135,7 +135,7 @@ namespace Brilelix.Core.ViewModels
 			if (position < 0)
 				position = Multisamples.Count;
 			Module1.AddMultisample(MainDataModel, position);
-			Multisamples.Insert(position, new MultisampleViewModel((Pod16*)Module1.At(Module1.GetMultisampleList(MainDataModel), position), this));
+			Multisamples.Insert(position, new MultisampleViewModel((MultisampleHandle*)Module1.At(Module1.GetMultisampleList(MainDataModel), position), this));
 			SelectedMultisample = Multisamples[position];
 			IsModified = true;
 		}
@@ -165,7 +165,7 @@ namespace Brilelix.Core.ViewModels
 		{
 			Int32 position = SelectedMultisample.Number + 1;
 			Module1.DuplicateMultisample(MainDataModel, position - 1, position);
-			Multisamples.Insert(position, new MultisampleViewModel((Pod16*)Module1.At(Module1.GetMultisampleList(MainDataModel), position), this));
+			Multisamples.Insert(position, new MultisampleViewModel((MultisampleHandle*)Module1.At(Module1.GetMultisampleList(MainDataModel), position), this));
 			SelectedMultisample = Multisamples[position];
 			IsModified = true;
 		}
@@ -201,7 +201,7 @@ namespace Brilelix.Core.ViewModels
 		{
 			Int32 position = SelectedSample.Number + 1;
 			Module1.DuplicateSample(MainDataModel, position - 1, position);
-			Samples.Insert(position, new SampleViewModel((Cell16*)Module1.At(Module1.GetSampleList(MainDataModel), position), this));
+			Samples.Insert(position, new SampleViewModel((SampleHandle*)Module1.At(Module1.GetSampleList(MainDataModel), position), this));
 			SelectedSample = Samples[position];
 			IsModified = true;
 		}
@@ -277,7 +277,7 @@ namespace Brilelix.Core.ViewModels
 				return;
 			KromeSampleImage* image = (KromeSampleImage*)Module1.@new(160UL);
 			Module1.Clear(image, 160);
-			Bay32* nativePath = Bay32.From(path);
+			WideString* nativePath = WideString.From(path);
 			try
 			{
 				Module1.LoadImage(image, nativePath);
@@ -289,7 +289,7 @@ namespace Brilelix.Core.ViewModels
 			}
 			finally
 			{
-				Bay32.Delete(nativePath);
+				WideString.Delete(nativePath);
 			}
 			using (ImportWindowViewModel viewModel = new ImportWindowViewModel(image))
 			{
@@ -312,8 +312,8 @@ namespace Brilelix.Core.ViewModels
 				sampleChecks[i] = viewModel.Samples[i].IsSelected;
 			fixed (Boolean* multisampleCheck = multisampleChecks, sampleCheck = sampleChecks)
 			{
-				Hold32 multisampleCheckList = new Hold32 { First = multisampleCheck, Last = multisampleCheck + viewModel.Multisamples.Count };
-				Hold32 sampleCheckList = new Hold32 { First = sampleCheck, Last = sampleCheck + viewModel.Samples.Count };
+				CheckList multisampleCheckList = new CheckList { First = multisampleCheck, Last = multisampleCheck + viewModel.Multisamples.Count };
+				CheckList sampleCheckList = new CheckList { First = sampleCheck, Last = sampleCheck + viewModel.Samples.Count };
 				Module1.ImportImage(MainDataModel, viewModel.KromeSampleImage, &multisampleCheckList, &sampleCheckList);
 			}
 			AddViewModels();
@@ -347,12 +347,12 @@ namespace Brilelix.Core.ViewModels
 		/// </summary>
 		private unsafe void AddViewModels()
 		{
-			Spool24* sampleList = Module1.GetSampleList(MainDataModel);
+			SampleList* sampleList = Module1.GetSampleList(MainDataModel);
 			for (Int32 i = Samples.Count; i < Module1.Count(sampleList); i++)
-				Samples.Add(new SampleViewModel((Cell16*)Module1.At(sampleList, i), this));
-			Bolt24* multisampleList = Module1.GetMultisampleList(MainDataModel);
+				Samples.Add(new SampleViewModel((SampleHandle*)Module1.At(sampleList, i), this));
+			MultisampleList* multisampleList = Module1.GetMultisampleList(MainDataModel);
 			for (Int32 i = Multisamples.Count; i < Module1.Count(multisampleList); i++)
-				Multisamples.Add(new MultisampleViewModel((Pod16*)Module1.At(multisampleList, i), this));
+				Multisamples.Add(new MultisampleViewModel((MultisampleHandle*)Module1.At(multisampleList, i), this));
 			IsModified = true;
 		}
 

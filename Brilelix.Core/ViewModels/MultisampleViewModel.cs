@@ -14,7 +14,7 @@ namespace Brilelix.Core.ViewModels
         /// This is a handle. The Multisample property dereferences it on every read, as
         /// IndexViewModel does.
         /// </summary>
-        private unsafe Pod16* _multisample;
+        private unsafe MultisampleHandle* _multisample;
         private MainWindowViewModel _mainWindowViewModel;
         private ObservableCollection<IndexViewModel> _indices;
         private IndexViewModel _selectedIndex;
@@ -92,15 +92,15 @@ namespace Brilelix.Core.ViewModels
             get { return _checkIndicesCommand; }
         }
 
-        internal unsafe MultisampleViewModel(Pod16* multisample, MainWindowViewModel mainWindowViewModel)
+        internal unsafe MultisampleViewModel(MultisampleHandle* multisample, MainWindowViewModel mainWindowViewModel)
         {
             _multisample = multisample;
             _mainWindowViewModel = mainWindowViewModel;
             _indices = new ObservableCollection<IndexViewModel>();
-            Bale24* indexList = Module1.GetIndexList(mainWindowViewModel.MainDataModel);
+            IndexList* indexList = Module1.GetIndexList(mainWindowViewModel.MainDataModel);
             for (int i = 0; i < IndexCount; i++)
             {
-                _indices.Add(new IndexViewModel((Cask16*)Module1.At(indexList, StartIndex + i), mainWindowViewModel, this));
+                _indices.Add(new IndexViewModel((IndexHandle*)Module1.At(indexList, StartIndex + i), mainWindowViewModel, this));
             }
             _indices.CollectionChanged += IndicesOnCollectionChanged;
             _appendIndexCommand = new RelayCommand(() => AddIndex());
@@ -121,8 +121,8 @@ namespace Brilelix.Core.ViewModels
                 position = Indices.Count;
             }
             Module1.AddIndex(MainWindowViewModel.MainDataModel, Number, position);
-            Bale24* indexList = Module1.GetIndexList(MainWindowViewModel.MainDataModel);
-            Indices.Insert(position, new IndexViewModel((Cask16*)Module1.At(indexList, StartIndex + position), MainWindowViewModel, this));
+            IndexList* indexList = Module1.GetIndexList(MainWindowViewModel.MainDataModel);
+            Indices.Insert(position, new IndexViewModel((IndexHandle*)Module1.At(indexList, StartIndex + position), MainWindowViewModel, this));
             SelectedIndex = Indices[position];
             MainWindowViewModel.IsModified = true;
         }

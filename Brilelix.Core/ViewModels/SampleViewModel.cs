@@ -11,12 +11,12 @@ namespace Brilelix.Core.ViewModels
         /// <summary>
         /// A handle; the Sample property dereferences it on every read.
         /// </summary>
-        private unsafe Cell16* _sample;
+        private unsafe SampleHandle* _sample;
         private MainWindowViewModel _mainWindowViewModel;
         private uint _actualStartAddress;
         private uint _actualEndAddress;
 
-        internal unsafe SampleViewModel(Cell16* sample, MainWindowViewModel mainWindowViewModel)
+        internal unsafe SampleViewModel(SampleHandle* sample, MainWindowViewModel mainWindowViewModel)
         {
             _sample = sample;
             _mainWindowViewModel = mainWindowViewModel;

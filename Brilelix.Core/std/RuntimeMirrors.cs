@@ -20,4 +20,7 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
     internal struct _Any_tag { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct allocator { }
 }
