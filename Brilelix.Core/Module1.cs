@@ -446,7 +446,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static uint ReadLeadingField(Brilelix.Core.DataModels.KromeSampleImage.MetaImageHeader* header)
     {
-        return (uint)(*((int*)header));
+        return *((uint*)header);
     }
 
     /// <summary>
@@ -504,8 +504,7 @@ internal partial class Module1
         }
         // Negative input is compressed as its magnitude and then negated, so the curve is
         // odd-symmetric.
-        var num = Math.Log(1.0 - mu * value) / Math.Log(mu + 1.0);
-        return -num;
+        return -(Math.Log(1.0 - mu * value) / Math.Log(mu + 1.0));
     }
 
     /// <summary>
@@ -518,8 +517,7 @@ internal partial class Module1
         {
             return (Math.Pow(mu + 1.0, value) - 1.0) / mu;
         }
-        var num = (Math.Pow(mu + 1.0, -value) - 1.0) / mu;
-        return -num;
+        return -((Math.Pow(mu + 1.0, -value) - 1.0) / mu);
     }
 
     /// <summary>
@@ -759,7 +757,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool AreUnknownFieldsEnabled(Brilelix.Core.DataModels.MainDataModel* model)
     {
-        return (byte)(!IsValidationCheckEnabled() ? 1 : 0) != 0;
+        return !IsValidationCheckEnabled();
     }
 
     /// <summary>
@@ -768,8 +766,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool SetUnknownFieldsEnabled(Brilelix.Core.DataModels.MainDataModel* model, [MarshalAs(UnmanagedType.U1)] bool areUnknownFieldsEnabled)
     {
-        var validationEnabled = (byte)(!areUnknownFieldsEnabled ? 1 : 0);
-        return SetValidationCheckEnabled(validationEnabled != 0);
+        return SetValidationCheckEnabled(!areUnknownFieldsEnabled);
     }
 
     internal unsafe static void Destroy(Locker64* self)
@@ -839,16 +836,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool __scrt_is_safe_for_managed_code()
     {
-        int result;
-        if (__scrt_native_dllmain_reason > 1u)
-        {
-            result = 1;
-        }
-        else
-        {
-            result = 0;
-        }
-        return result != 0;
+        return __scrt_native_dllmain_reason > 1u;
     }
 
     [SecuritySafeCritical]
@@ -856,7 +844,7 @@ internal partial class Module1
     {
         // A boxed int is passed only to keep an object alive across this point. The callback
         // always reports 0.
-        GC.KeepAlive((object)2147483647);
+        GC.KeepAlive(int.MaxValue);
         return 0;
     }
 
@@ -864,18 +852,9 @@ internal partial class Module1
     [SecuritySafeCritical]
     internal static bool NeedsInitialization()
     {
-        int result;
         // Initialization is needed when one condition still lacks its completion flag, or when the
         // other one holds while native startup has never run.
-        if ((IsDefaultDomain() && !DefaultDomainInitialized) || (IsOtherDomain() && !DomainInitialized && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized))
-        {
-            result = 1;
-        }
-        else
-        {
-            result = 0;
-        }
-        return (byte)result != 0;
+        return (IsDefaultDomain() && !DefaultDomainInitialized) || (IsOtherDomain() && !DomainInitialized && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -979,9 +958,9 @@ internal partial class Module1
         {
             // The decrement result is taken before the callbacks run. This way UninitializeModule
             // depends on this registration being the last, not on what the callbacks change.
-            bool flag = Interlocked.Decrement(ref LoadRegistrationCount) == 0;
+            bool isLast = Interlocked.Decrement(ref LoadRegistrationCount) == 0;
             RunAppExitCallbacks();
-            if (flag)
+            if (isLast)
             {
                 UninitializeModule();
             }
@@ -999,7 +978,7 @@ internal partial class Module1
     {
         try
         {
-            bool isLast = (byte)((Interlocked.Decrement(ref LoadRegistrationCount) == 0) ? 1 : 0) != 0;
+            bool isLast = Interlocked.Decrement(ref LoadRegistrationCount) == 0;
             RunAppExitCallbacks();
             if (isLast)
             {
@@ -1012,7 +991,7 @@ internal partial class Module1
         }
         catch
         {
-            ThrowNestedModuleLoadException(innerException, (Exception)null);
+            ThrowNestedModuleLoadException(innerException, null);
         }
     }
 
@@ -1080,7 +1059,7 @@ internal partial class Module1
             {
                 CleanupAfterFailure(support, null);
             }
-            ThrowModuleLoadException(GetHandleText((TextHandle*)support), (Exception)null);
+            ThrowModuleLoadException(GetHandleText((TextHandle*)support), null);
         }
     }
 
@@ -1091,18 +1070,15 @@ internal partial class Module1
     [SecuritySafeCritical]
     internal unsafe static string GetHandleText(TextHandle* handle)
     {
-        IntPtr value = new IntPtr(*((long*)handle));
-        GCHandle gCHandle = GCHandle.FromIntPtr(value);
-        return (string)gCHandle.Target;
+        return (string)GCHandle.FromIntPtr(new IntPtr(*((long*)handle))).Target;
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
     internal unsafe static TextHandle* SetHandleText(TextHandle* handle, string text)
     {
-        IntPtr value = new IntPtr(*((long*)handle));
-        GCHandle gCHandle = GCHandle.FromIntPtr(value);
-        gCHandle.Target = text;
+        GCHandle gcHandle = GCHandle.FromIntPtr(new IntPtr(*((long*)handle)));
+        gcHandle.Target = text;
         return handle;
     }
 
@@ -1113,9 +1089,7 @@ internal partial class Module1
     [SecurityCritical]
     internal unsafe static void FreeHandle(TextHandle* handle)
     {
-        IntPtr value = new IntPtr(*((long*)handle));
-        GCHandle gCHandle = GCHandle.FromIntPtr(value);
-        gCHandle.Free();
+        GCHandle.FromIntPtr(new IntPtr(*((long*)handle))).Free();
         *((long*)handle) = 0L;
     }
 
@@ -1127,8 +1101,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal unsafe static TextHandle* AllocateHandle(TextHandle* handle)
     {
-        IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-        *((long*)handle) = (long)intPtr;
+        *((long*)handle) = (long)GCHandle.ToIntPtr(GCHandle.Alloc(null));
         return handle;
     }
 
@@ -1142,8 +1115,7 @@ internal partial class Module1
     {
         if (ManagedStateHandle != null)
         {
-            IntPtr value = new IntPtr(ManagedStateHandle);
-            return (ValueType)GCHandle.FromIntPtr(value);
+            return GCHandle.FromIntPtr(new IntPtr(ManagedStateHandle));
         }
         return null;
     }
@@ -1154,7 +1126,7 @@ internal partial class Module1
     {
         // The cached handle is cleared before AllocateManagedState stores the new object, so the
         // stale handle is never read back.
-        ManagedStateHandle = (void*)0L;
+        ManagedStateHandle = null;
         AllocateManagedState(value);
     }
 
@@ -1163,16 +1135,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool HasManagedState()
     {
-        int result;
-        if (GetManagedStateTarget() == null)
-        {
-            result = 0;
-        }
-        else
-        {
-            result = 1;
-        }
-        return (byte)result != 0;
+        return GetManagedStateTarget() != null;
     }
 
     /// <summary>
@@ -1231,19 +1194,17 @@ internal partial class Module1
     [SecurityCritical]
     internal unsafe static int _initatexit_m()
     {
-        bool flag = true;
-        int num = 0;
-        if (EnterManagedState() == flag)
+        int result = 0;
+        if (EnterManagedState())
         {
-            IntPtr intPtr = Marshal.AllocHGlobal(256);
-            __onexitbegin_m = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
+            __onexitbegin_m = (delegate*<void>*)EncodePointer(Marshal.AllocHGlobal(256).ToPointer());
             __onexitend_m = __onexitbegin_m;
             __exit_list_size = 32uL;
-            num = 1;
+            result = 1;
         }
         // Returns 0 when managed state could not be entered. In that case the list fields are left
         // unchanged.
-        return num;
+        return result;
     }
 
     /// <summary>
@@ -1254,11 +1215,9 @@ internal partial class Module1
     [SecurityCritical]
     internal unsafe static int _initatexit_app_domain()
     {
-        bool flag = true;
-        if (EnterManagedState() == flag)
+        if (EnterManagedState())
         {
-            IntPtr intPtr = Marshal.AllocHGlobal(256);
-            __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
+            __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(Marshal.AllocHGlobal(256).ToPointer());
             __onexitend_app_domain = __onexitbegin_app_domain;
             __exit_list_size_app_domain = 32uL;
         }
@@ -1277,8 +1236,7 @@ internal partial class Module1
     {
         // The value passed in is a metadata method token, not a real address. It is resolved
         // against this module to obtain the callable pointer.
-        IntPtr functionPointer = GetThisModuleHandle().ResolveMethodHandle((int)methodToken).GetFunctionPointer();
-        return (delegate*<void*>)functionPointer.ToPointer();
+        return (delegate*<void*>)GetThisModuleHandle().ResolveMethodHandle((int)methodToken).GetFunctionPointer().ToPointer();
     }
 
 }
