@@ -86,13 +86,13 @@ namespace Brilelix {
 		}
 		/// <summary>
 		/// Finds the nearest zero crossing strictly after the address by the same sign test,
-		/// clamped to 16777211 to match the Maximum of the address up-downs. Because the address is
+		/// clamped to the address limit, the Maximum of the address up-downs. Because the address is
 		/// incremented first, address - 1 is never negative.
 		/// </summary>
 		private int GetNextAddress(int address) {
 			address++;
-			if (16777211 < address) address = 16777211;
-			for (; address < 16777211; address++) if (Model.GetSampleData(address - 1) * Model.GetSampleData(address) <= 0) break;
+			if (Model.AddressLimit < address) address = (int)Model.AddressLimit;
+			for (; address < Model.AddressLimit; address++) if (Model.GetSampleData(address - 1) * Model.GetSampleData(address) <= 0) break;
 			return address;
 		}
 		/// <summary>

@@ -17,7 +17,7 @@ namespace Native
 
         internal static WideString* From(string text)
         {
-            WideString* result = (WideString*)Module1.@new(32);
+            WideString* result = (WideString*)Module1.@new((ulong)sizeof(WideString));
             result->Length = text.Length;
             result->Chars = (char*)Module1.@new((ulong)(2 * text.Length + 2));
             fixed (char* source = text)
@@ -35,7 +35,7 @@ namespace Native
         internal static void Delete(WideString* text)
         {
             Module1.delete(text->Chars);
-            Module1.delete(text, 32);
+            Module1.delete(text, (ulong)sizeof(WideString));
         }
     }
 

@@ -24,11 +24,11 @@ namespace Brilelix.Core.ViewModels
             _mainWindowViewModel = mainWindowViewModel;
             _startAddress = sample.StartAddress;
             _endAddress = Math.Max(sample.StartAddress, sample.EndAddress);
-            _emphasisFilterDataModel = (EmphasisFilterDataModel*)Module1.@new(24);
-            var channel = (EmphasisFilterDataModel.Channel*)Module1.@new(32);
+            _emphasisFilterDataModel = (EmphasisFilterDataModel*)Module1.@new((ulong)sizeof(EmphasisFilterDataModel));
+            var channel = (EmphasisFilterDataModel.Channel*)Module1.@new((ulong)sizeof(EmphasisFilterDataModel.Channel));
             WideString* text = WideString.From(sample.Name + ": " + (_endAddress - _startAddress) + " words from " + _startAddress);
             channel->Text = *text;
-            Module1.delete(text, 32);
+            Module1.delete(text, (ulong)sizeof(WideString));
             _emphasisFilterDataModel->First = channel;
             _emphasisFilterDataModel->Last = _emphasisFilterDataModel->End = channel + 1;
             var channelTexts = new List<string>();
@@ -77,7 +77,7 @@ namespace Brilelix.Core.ViewModels
                     Module1.delete(item->Text.Chars);
                 }
                 Module1.Destroy(_emphasisFilterDataModel);
-                Module1.delete(_emphasisFilterDataModel, 24);
+                Module1.delete(_emphasisFilterDataModel, (ulong)sizeof(EmphasisFilterDataModel));
                 _emphasisFilterDataModel = null;
             }
             GC.SuppressFinalize(this);

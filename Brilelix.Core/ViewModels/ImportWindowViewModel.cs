@@ -61,7 +61,7 @@ namespace Brilelix.Core.ViewModels
             if (kromeSampleImage != null)
             {
                 Module1.KromeSampleImage_Dispose(kromeSampleImage);
-                Module1.delete(kromeSampleImage, 160UL);
+                Module1.delete(kromeSampleImage, (ulong)sizeof(KromeSampleImage));
             }
             _kromeSampleImage = null;
         }

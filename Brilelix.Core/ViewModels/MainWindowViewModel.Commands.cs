@@ -18,7 +18,7 @@ namespace Brilelix.Core.ViewModels
 
 		public unsafe MainWindowViewModel()
 		{
-			_mainDataModel = (MainDataModel*)Module1.@new(344UL);
+			_mainDataModel = (MainDataModel*)Module1.@new((ulong)sizeof(MainDataModel));
 			Native.Native.initialize(_mainDataModel);
 			_metaImageHeader = new MetaImageHeaderViewModel(Module1.GetMetaImageHeader(_mainDataModel), this);
 			_multisamples = new ObservableCollection<MultisampleViewModel>();
@@ -275,8 +275,8 @@ namespace Brilelix.Core.ViewModels
 			String path = ShowFolderBrowserDialog("Select a folder to import \"META.IMG\" and \"SAMPLE.IMG\" from.");
 			if (path == null)
 				return;
-			KromeSampleImage* image = (KromeSampleImage*)Module1.@new(160UL);
-			Module1.Clear(image, 160);
+			KromeSampleImage* image = (KromeSampleImage*)Module1.@new((ulong)sizeof(KromeSampleImage));
+			Module1.Clear(image, sizeof(KromeSampleImage));
 			WideString* nativePath = WideString.From(path);
 			try
 			{
@@ -284,7 +284,7 @@ namespace Brilelix.Core.ViewModels
 			}
 			catch
 			{
-				Module1.delete(image, 160UL);
+				Module1.delete(image, (ulong)sizeof(KromeSampleImage));
 				throw;
 			}
 			finally

@@ -110,7 +110,7 @@ namespace Brilelix.Core.ViewModels
 
 		public UInt32 AddressLimit
 		{
-			get { return 0xFFFFFBU; }
+			get { return Module1.AddressLimit; }
 		}
 
 		public ObservableCollection<SampleViewModel> Samples
@@ -580,7 +580,7 @@ namespace Brilelix.Core.ViewModels
 			if (mainDataModel != null)
 			{
 				Native.Native.freeResources(mainDataModel);
-				Module1.delete(mainDataModel, 344UL);
+				Module1.delete(mainDataModel, (ulong)sizeof(MainDataModel));
 			}
 			_mainDataModel = null;
 		}
