@@ -172,11 +172,9 @@ namespace Brilelix.Core.ViewModels
             {
                 if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Replace)
                 {
-                    int sampleId = SampleId + 1;
-                    if (e.NewStartingIndex <= sampleId)
+                    if (e.NewStartingIndex <= SampleId + 1)
                     {
-                        int count = e.NewItems.Count + e.NewStartingIndex;
-                        if (SampleId + 1 < count)
+                        if (SampleId + 1 < e.NewItems.Count + e.NewStartingIndex)
                         {
                             RaisePropertyChanged("SampleName");
                         }

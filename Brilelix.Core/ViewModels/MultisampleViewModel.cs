@@ -188,47 +188,25 @@ namespace Brilelix.Core.ViewModels
 
             Indices.CollectionChanged -= IndicesOnCollectionChanged;
 
-            IDisposable disposable;
-            if ((disposable = Indices as IDisposable) != null)
-            {
-                disposable.Dispose();
-            }
+            (Indices as IDisposable)?.Dispose();
             Indices = null;
 
-            if ((disposable = CheckIndicesCommand as IDisposable) != null)
-            {
-                disposable.Dispose();
-            }
+            (CheckIndicesCommand as IDisposable)?.Dispose();
             _checkIndicesCommand = null;
 
-            if ((disposable = RemoveIndexCommand as IDisposable) != null)
-            {
-                disposable.Dispose();
-            }
+            (RemoveIndexCommand as IDisposable)?.Dispose();
             _removeIndexCommand = null;
 
-            if ((disposable = DownIndexCommand as IDisposable) != null)
-            {
-                disposable.Dispose();
-            }
+            (DownIndexCommand as IDisposable)?.Dispose();
             _downIndexCommand = null;
 
-            if ((disposable = UpIndexCommand as IDisposable) != null)
-            {
-                disposable.Dispose();
-            }
+            (UpIndexCommand as IDisposable)?.Dispose();
             _upIndexCommand = null;
 
-            if ((disposable = InsertIndexCommand as IDisposable) != null)
-            {
-                disposable.Dispose();
-            }
+            (InsertIndexCommand as IDisposable)?.Dispose();
             _insertIndexCommand = null;
 
-            if ((disposable = AppendIndexCommand as IDisposable) != null)
-            {
-                disposable.Dispose();
-            }
+            (AppendIndexCommand as IDisposable)?.Dispose();
             _appendIndexCommand = null;
             DisposeNative();
         }
@@ -267,14 +245,9 @@ namespace Brilelix.Core.ViewModels
                         MainWindowViewModel.MetaImageHeader.RaisePropertyChanged("IndexCount");
 
                         ObservableCollection<MultisampleViewModel> multisamples = MainWindowViewModel.Multisamples;
-                        int newItemsCount = e.NewItems.Count;
-                        int newStartIndex = e.NewStartingIndex;
-                        // With StartIndex 10, adding 1 item at 3 gives newEndIndex 4 and a
-                        // threshold of 14. Other multisamples starting at 14 or later are
-                        // refreshed.
-                        int newEndIndex = newStartIndex + newItemsCount;
-                        int multisampleStartIndex = StartIndex;
-                        int newMultisampleStartIndex = multisampleStartIndex + newEndIndex;
+                        // With StartIndex 10, adding 1 item at 3 gives a threshold of 14. Other
+                        // multisamples starting at 14 or later are refreshed.
+                        int newMultisampleStartIndex = StartIndex + e.NewStartingIndex + e.NewItems.Count;
                         for (int i = 0; i < multisamples.Count; i++)
                         {
                             MultisampleViewModel multisampleViewModel = multisamples[i];
@@ -309,25 +282,16 @@ namespace Brilelix.Core.ViewModels
                     {
                         MainWindowViewModel.MetaImageHeader.RaisePropertyChanged("IndexCount");
 
-                        int oldItemsCount = e.OldItems.Count;
                         // Every removed item is disposed, so an IndexViewModel must not be reused
                         // after it leaves Indices.
-                        for (int i = 0; i < oldItemsCount; i++)
+                        for (int i = 0; i < e.OldItems.Count; i++)
                         {
-                            IDisposable disposable = e.OldItems[i] as IndexViewModel;
-                            if (disposable != null)
-                            {
-                                disposable.Dispose();
-                            }
+                            (e.OldItems[i] as IndexViewModel)?.Dispose();
                         }
 
                         ObservableCollection<MultisampleViewModel> multisamples = MainWindowViewModel.Multisamples;
-                        // With StartIndex 10, removing 1 item at 3 gives oldEndIndex 3 and a
-                        // threshold of 13.
-                        int oldItemsCountMinusOne = e.OldItems.Count - 1;
-                        int oldEndIndex = e.OldStartingIndex + oldItemsCountMinusOne;
-                        int multisampleStartIndex = StartIndex;
-                        int oldMultisampleStartIndex = multisampleStartIndex + oldEndIndex;
+                        // With StartIndex 10, removing 1 item at 3 gives a threshold of 13.
+                        int oldMultisampleStartIndex = StartIndex + e.OldStartingIndex + e.OldItems.Count - 1;
                         for (int i = 0; i < multisamples.Count; i++)
                         {
                             MultisampleViewModel multisampleViewModel = multisamples[i];
@@ -377,14 +341,13 @@ namespace Brilelix.Core.ViewModels
                             newStartingIndex = temp;
                         }
 
-                        int oldStartingIndexAgain = oldStartingIndex;
                         if (oldStartingIndex <= newStartingIndex)
                         {
                             do
                             {
-                                Indices[oldStartingIndexAgain].RaisePropertyChanged("Number");
-                                oldStartingIndexAgain++;
-                            } while (oldStartingIndexAgain <= newStartingIndex);
+                                Indices[oldStartingIndex].RaisePropertyChanged("Number");
+                                oldStartingIndex++;
+                            } while (oldStartingIndex <= newStartingIndex);
                         }
                         break;
                     }
@@ -407,7 +370,7 @@ namespace Brilelix.Core.ViewModels
         private bool InsertIndexCommandOnCanExecute()
         {
             // Insert needs a selected item to insert relative to.
-            return SelectedIndex == null ? false : true;
+            return SelectedIndex != null;
         }
 
         private bool UpIndexCommandOnCanExecute()
@@ -421,16 +384,15 @@ namespace Brilelix.Core.ViewModels
         {
             if (SelectedIndex != null)
             {
-                int indexCountMinusOne = Indices.Count - 1;
                 // The last item cannot move down. With 4 items, only Numbers 0 to 2 qualify.
-                return SelectedIndex.Number < indexCountMinusOne;
+                return SelectedIndex.Number < Indices.Count - 1;
             }
             return false;
         }
 
         private bool RemoveIndexCommandOnCanExecute()
         {
-            return SelectedIndex == null ? false : true;
+            return SelectedIndex != null;
         }
 
         protected virtual void Dispose(bool disposing)
