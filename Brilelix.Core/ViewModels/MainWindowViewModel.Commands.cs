@@ -247,7 +247,6 @@ namespace Brilelix.Core.ViewModels
 		/// Asks for a folder, and whether to overwrite the files there; returns false when the
 		/// user cancels.
 		/// </summary>
-		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		private Boolean ExecuteSaveProcedure()
 		{
 			String path = ShowFolderBrowserDialog("Select a folder to save \"META.IMG\" and \"SAMPLE.IMG\" in.");

@@ -2,8 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -157,17 +155,13 @@ namespace Brilelix.Core.ViewModels
 
 		public unsafe Boolean IsAutoNormalizationEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return Native.Native.getIsAutoNormalizationEnabled(MainDataModel); }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set { Native.Native.setIsAutoNormalizationEnabled(MainDataModel, value); }
 		}
 
 		public unsafe Boolean AreUnknownFieldsEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return Module1.AreUnknownFieldsEnabled(MainDataModel); }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
 				// The native setter reports whether the value changed, and notification is raised
@@ -195,9 +189,7 @@ namespace Brilelix.Core.ViewModels
 
 		public unsafe Boolean IsSamplePlaybackEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return Native.Native.getIsSamplePlaybackEnabled(MainDataModel); }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
 				// Notifies only when the native side reports a change. Exit confirmation turns
@@ -215,113 +207,85 @@ namespace Brilelix.Core.ViewModels
 
 		public Boolean IsModified
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return _isModified; }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set { SetProperty(ref _isModified, value); }
 		}
 
 		public Boolean IsStartAddressTappingEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return _isStartAddressTappingEnabled; }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set { SetProperty(ref _isStartAddressTappingEnabled, value); }
 		}
 
 		public Boolean IsEndAddressTappingEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return _isEndAddressTappingEnabled; }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set { SetProperty(ref _isEndAddressTappingEnabled, value); }
 		}
 
 		public Boolean IsLoopAddressTappingEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return _isLoopAddressTappingEnabled; }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set { SetProperty(ref _isLoopAddressTappingEnabled, value); }
 		}
 
 		public Boolean IsOffset1AddressTappingEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return _isOffset1AddressTappingEnabled; }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set { SetProperty(ref _isOffset1AddressTappingEnabled, value); }
 		}
 
 		public Boolean IsOffset2AddressTappingEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return _isOffset2AddressTappingEnabled; }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set { SetProperty(ref _isOffset2AddressTappingEnabled, value); }
 		}
 
 		public Boolean IsOffset3AddressTappingEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return _isOffset3AddressTappingEnabled; }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set { SetProperty(ref _isOffset3AddressTappingEnabled, value); }
 		}
 
 		public Boolean IsOffset4AddressTappingEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return _isOffset4AddressTappingEnabled; }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set { SetProperty(ref _isOffset4AddressTappingEnabled, value); }
 		}
 
 		public Boolean IsOffset5AddressTappingEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return _isOffset5AddressTappingEnabled; }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set { SetProperty(ref _isOffset5AddressTappingEnabled, value); }
 		}
 
 		public Boolean IsOffset6AddressTappingEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return _isOffset6AddressTappingEnabled; }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set { SetProperty(ref _isOffset6AddressTappingEnabled, value); }
 		}
 
 		public Boolean IsOffset7AddressTappingEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return _isOffset7AddressTappingEnabled; }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set { SetProperty(ref _isOffset7AddressTappingEnabled, value); }
 		}
 
 		public Boolean IsOffset8AddressTappingEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return _isOffset8AddressTappingEnabled; }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set { SetProperty(ref _isOffset8AddressTappingEnabled, value); }
 		}
 
 		public Boolean IsTopKeyTappingEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return _isTopKeyTappingEnabled; }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set { SetProperty(ref _isTopKeyTappingEnabled, value); }
 		}
 
 		public Boolean IsOriginalKeyTappingEnabled
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get { return _isOriginalKeyTappingEnabled; }
-			[param: MarshalAs(UnmanagedType.U1)]
 			set { SetProperty(ref _isOriginalKeyTappingEnabled, value); }
 		}
 
@@ -456,8 +420,7 @@ namespace Brilelix.Core.ViewModels
 			get { return _showEmphasisFilterWindowRequest; }
 		}
 
-		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] Boolean disposing)
+		protected virtual void Dispose(Boolean disposing)
 		{
 			// When disposing is false, only the native model is freed and managed members are left
 			// untouched.
@@ -815,7 +778,6 @@ namespace Brilelix.Core.ViewModels
 		/// fails. Choosing No discards the changes and returns true, as does an unmodified
 		/// document.
 		/// </summary>
-		[return: MarshalAs(UnmanagedType.U1)]
 		private Boolean CheckModification()
 		{
 			if (IsModified)
@@ -854,19 +816,16 @@ namespace Brilelix.Core.ViewModels
 			}
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private Boolean InsertMultisampleCommandOnCanExecute()
 		{
 			return SelectedMultisample != null;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private Boolean CopyMultisampleCommandOnCanExecute()
 		{
 			return SelectedMultisample != null;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private Boolean UpMultisampleCommandOnCanExecute()
 		{
 			// A comparison with a null Number is false, so having no selection disables the
@@ -874,7 +833,6 @@ namespace Brilelix.Core.ViewModels
 			return SelectedMultisample?.Number > 0;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private Boolean DownMultisampleCommandOnCanExecute()
 		{
 			// For an empty list, maximumIndex is -1. A null selection still yields false.
@@ -882,50 +840,42 @@ namespace Brilelix.Core.ViewModels
 			return SelectedMultisample?.Number < maximumIndex;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private Boolean RemoveMultisampleCommandOnCanExecute()
 		{
 			return SelectedMultisample != null;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private Boolean InsertSampleCommandOnCanExecute()
 		{
 			return SelectedSample != null;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private Boolean CopySampleCommandOnCanExecute()
 		{
 			return SelectedSample != null;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private Boolean UpSampleCommandOnCanExecute()
 		{
 			return SelectedSample?.Number > 0;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private Boolean DownSampleCommandOnCanExecute()
 		{
 			Int32 maximumIndex = Samples.Count - 1;
 			return SelectedSample?.Number < maximumIndex;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private Boolean RemoveSampleCommandOnCanExecute()
 		{
 			return SelectedSample != null;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private Boolean ExportSampleCommandOnCanExecute()
 		{
 			return SelectedSample != null;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private Boolean ShowEmphasisFilterImpulseResponseCommandOnCanExecute()
 		{
 			return SelectedSample != null;
