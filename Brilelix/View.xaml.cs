@@ -174,7 +174,7 @@ namespace Brilelix {
 			try {
 				VersionInformation dlg = new VersionInformation();
 				dlg.Owner = this;
-				dlg.ImageSource = (BitmapSource)(Resources["LogoImage"] as BitmapImage);
+				dlg.ImageSource = Resources["LogoImage"] as BitmapImage;
 				dlg.AssemblyInformations.Add(new AssemblyInformation(Assembly.GetExecutingAssembly()));
 				dlg.AssemblyInformations.Add(new AssemblyInformation(Assembly.GetAssembly(typeof(MainWindowViewModel))));
 				dlg.AssemblyInformations.Add(new AssemblyInformation(Assembly.GetAssembly(typeof(BindableBase))));

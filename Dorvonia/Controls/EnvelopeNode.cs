@@ -12,22 +12,22 @@ namespace Dorvonia.Windows.Controls
         {
             // Both properties default to 0.0, and the margin is only set from a change callback.
             // Until X or Y first changes, the node keeps whatever margin it already had.
-            XProperty = DependencyProperty.Register("X", typeof(double), typeof(EnvelopeNode), (PropertyMetadata)new FrameworkPropertyMetadata((object)0.0, new PropertyChangedCallback(OnXChanged)));
-            YProperty = DependencyProperty.Register("Y", typeof(double), typeof(EnvelopeNode), (PropertyMetadata)new FrameworkPropertyMetadata((object)0.0, new PropertyChangedCallback(OnYChanged)));
+            XProperty = DependencyProperty.Register("X", typeof(double), typeof(EnvelopeNode), new FrameworkPropertyMetadata(0.0, new PropertyChangedCallback(OnXChanged)));
+            YProperty = DependencyProperty.Register("Y", typeof(double), typeof(EnvelopeNode), new FrameworkPropertyMetadata(0.0, new PropertyChangedCallback(OnYChanged)));
             // Without this override the control would pick up the Control default style instead of
             // its own themed template.
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(EnvelopeNode), (PropertyMetadata)new FrameworkPropertyMetadata((object)typeof(EnvelopeNode)));
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(EnvelopeNode), new FrameworkPropertyMetadata(typeof(EnvelopeNode)));
         }
 
         public double X
         {
             get { return (double)GetValue(EnvelopeNode.XProperty); }
-            set { SetValue(EnvelopeNode.XProperty, (object)value); }
+            set { SetValue(EnvelopeNode.XProperty, value); }
         }
         public double Y
         {
             get { return (double)GetValue(EnvelopeNode.YProperty); }
-            set { SetValue(EnvelopeNode.YProperty, (object)value); }
+            set { SetValue(EnvelopeNode.YProperty, value); }
         }
         protected void OnXChanged(RoutedPropertyChangedEventArgs<double> e)
         {
@@ -47,7 +47,7 @@ namespace Dorvonia.Windows.Controls
             // The callback is registered only on EnvelopeNode, so the null check just guards the
             // cast.
             EnvelopeNode envelopeNode = d as EnvelopeNode;
-            if ((object)envelopeNode != null)
+            if (envelopeNode != null)
             {
                 envelopeNode.OnXChanged(new RoutedPropertyChangedEventArgs<double>((double)e.OldValue, (double)e.NewValue));
             }
@@ -55,7 +55,7 @@ namespace Dorvonia.Windows.Controls
         private static void OnYChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             EnvelopeNode envelopeNode = d as EnvelopeNode;
-            if ((object)envelopeNode != null)
+            if (envelopeNode != null)
             {
                 envelopeNode.OnYChanged(new RoutedPropertyChangedEventArgs<double>((double)e.OldValue, (double)e.NewValue));
             }
