@@ -63,7 +63,7 @@ internal partial class Module1
 
     [SuppressUnmanagedCodeSecurity]
     [DllImport("ucrtbase.dll", EntryPoint = "perror", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-    internal unsafe extern static void NativeTextA(sbyte* text);
+    internal unsafe extern static void perror(sbyte* text);
 
     [DllImport("ucrtbase.dll", EntryPoint = "lround", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
@@ -75,7 +75,7 @@ internal partial class Module1
 
     [SuppressUnmanagedCodeSecurity]
     [DllImport("ucrtbase.dll", EntryPoint = "puts", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-    internal unsafe extern static void NativeTextB(sbyte* text);
+    internal unsafe extern static void puts(sbyte* text);
 
     [DllImport("vcruntime140.dll", EntryPoint = "__CxxUnregisterExceptionObject", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
@@ -119,7 +119,7 @@ internal partial class Module1
 
     [DllImport("vcruntime140.dll", EntryPoint = "__std_terminate", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static void NativeNoArgumentCall();
+    internal extern static void __std_terminate();
 
     [SuppressUnmanagedCodeSecurity]
     internal unsafe static void delete(void* pointer)
